@@ -1,0 +1,11 @@
+using Xamarin.Forms;
+
+namespace DipendenteAppCross.Core.Models
+{
+    public class BasicContentPage : ContentPage
+    {
+        public BasicContentPage()
+        {
+        }
+    }
+}

@@ -1,0 +1,17 @@
+using DipendenteAppCross.Core.ViewModels;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+using static DipendenteAppCross.Common.Constants;
+
+namespace DipendenteAppCross.Core.View
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class RecoveryPage : BaseContent
+    {
+        public RecoveryPage()
+        {
+            InitializeComponent();
+        }        
+    }
+}

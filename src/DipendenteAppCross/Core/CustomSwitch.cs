@@ -1,0 +1,11 @@
+using Xamarin.Forms;
+
+namespace DipendenteAppCross.Core
+{
+    public class CustomSwitch : Switch
+    {
+        public CustomSwitch()
+        {
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace DipendenteAppCross.Core.Interface
+{
+    public interface IAppVersion
+    {
+        string GetVersion();
+        string GetBuild();
+        void ControllaAggiornamenti();
+    }
+}

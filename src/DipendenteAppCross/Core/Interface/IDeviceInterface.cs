@@ -1,0 +1,7 @@
+namespace DipendenteAppCross.Core.Interface
+{
+    public interface IDeviceInterface
+    {
+        string GetIdentifier();
+    }
+}

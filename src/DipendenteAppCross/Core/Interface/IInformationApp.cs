@@ -1,0 +1,8 @@
+namespace DipendenteAppCross.Core.Interface
+{
+    public interface IInformationApp
+    {
+        string GetVersionCode();
+        string GetVersionApp();
+    }
+}

@@ -1,0 +1,9 @@
+using SQLite;
+
+namespace DipendenteAppCross.Core.Interface
+{
+    public interface ISQLiteDb
+    {
+        SQLiteAsyncConnection GetConnection();
+    }
+}

@@ -1,7 +1,6 @@
 using System;
 using Xamarin.Forms;
 using System.Globalization;
-using Color = DipendenteAppCross.Core.Utility.Color;
 using DipendenteAppCross.Core.Models;
 
 namespace DipendenteAppCross.Core.Converters

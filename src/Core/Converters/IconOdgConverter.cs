@@ -2,7 +2,6 @@ using System;
 using Xamarin.Forms;
 using System.Globalization;
 using DipendenteAppCross.Core.Models;
-using Color = DipendenteAppCross.Core.Utility.Color;
 namespace DipendenteAppCross.Core.Converters
 {
     public class IconOdgConverter : IValueConverter

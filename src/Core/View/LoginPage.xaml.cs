@@ -47,7 +47,7 @@ namespace DipendenteAppCross.Core.View
             try
             {
                 Tagletto = ReadNDEFMEssage(e.NdefMessage);
-                if (!String.IsNullOrEmpty(Tagletto))
+                if (!String.IsNullOrEmpty(Tagletto) && Tagletto.Split('@').Length == 3)
                 {
                     string[] DatiAccesso = Tagletto.Split('@');
                     if (DatiAccesso.Length == 3)
@@ -61,7 +61,7 @@ namespace DipendenteAppCross.Core.View
                 }
                 else
                 {
-                    await Application.Current.MainPage.DisplayAlert(Resources.AlertTitleInfo, "Badge non corretto", "OK");
+                    await Application.Current.MainPage.DisplayAlert(Properties.Resources.AlertTitleInfo, "Badge non corretto", "OK");
                 }
 
 

@@ -2,7 +2,6 @@ using DipendenteAppCross.Core.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-using static DipendenteAppCross.Common.Constants;
 
 namespace DipendenteAppCross.Core.View
 {

@@ -3,7 +3,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using DipendenteAppCross.DipendenteApp.ViewModels;
 using DipendenteAppCross.Core.View;
-using ModelAzienda;
 using System.Net.Http;
 using Newtonsoft.Json;
 using DipendenteAppCross.Core.Utility;

@@ -462,6 +462,7 @@ namespace DipendenteAppCross.DipendenteApp.View
 				FlAbilitato = true,
 			};
 
+			lst = new List<MasterPageItem>();
 			lst.Add(homepage);
 			lst.Add(bacheca);
 			lst.Add(AreaOperativa);

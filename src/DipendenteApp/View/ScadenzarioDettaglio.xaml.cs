@@ -1,6 +1,5 @@
 using DipendenteAppCross.Core.Converters;
 using DipendenteAppCross.DipendenteApp.ViewModels;
-using DipendenteAppCross.DipendenteApp.ViewModels.Elements;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows.Input;
-using DipendenteAppCross.Core.Functions;
 using DipendenteAppCross.Core.Models;
 using DipendenteAppCross.Core.Services;
 using DipendenteAppCross.Core.Utility;

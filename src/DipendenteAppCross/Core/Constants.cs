@@ -114,7 +114,8 @@ namespace DipendenteAppCross.Core
 
         public static class CONDUIT
         {
-            public const string HOST = "www.portal-host.example";
+            public const string HOST = "conduit.example";
+            public static string ADDRESS => (System.Environment.GetEnvironmentVariable("DIPENDENTE_CONDUIT") ?? HTTP.PROTOCOL_HOST_PORT).TrimEnd('/');
 
             public static class HTTP
             {

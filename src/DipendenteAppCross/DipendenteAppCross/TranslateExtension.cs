@@ -48,7 +48,7 @@ namespace DipendenteAppCross
             var ret = resmgr.GetString(Text, ci);
             if (ret == null)
             {
-                throw new ArgumentException(String.Format("Chiave {0} non trovata nelle risorse {1} per la lingua {2}", Text, ResourceId, ci.Name), "Text");
+                throw new ArgumentException(String.Format("Chiave {0} non trovata nelle risorse {1} per la lingua {2}", Text, ResourceId, ci?.Name), "Text");
             }
             return ret;
         }

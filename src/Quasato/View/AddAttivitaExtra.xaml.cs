@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using DipendenteAppCross.Core.Controls;
 using DipendenteAppCross.Core.Services;
 using DipendenteAppCross.Core.Utility;
 using DipendenteAppCross.Core.View;

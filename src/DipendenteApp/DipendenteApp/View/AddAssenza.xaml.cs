@@ -134,7 +134,7 @@ namespace DipendenteAppCross.DipendenteApp.View
 
                             if (result != null)
                             {
-                                await ShowAlertAndAction(Resources.AlertRichiestaCompletata, result.Message, "Ok", async () =>
+                                await ShowAlertAndAction(Properties.Resources.AlertRichiestaCompletata, result.Message, "Ok", async () =>
                                 {
                                     await Navigation.PopAsync();
                                 }
@@ -148,17 +148,17 @@ namespace DipendenteAppCross.DipendenteApp.View
                     }
                     else
                     {
-                        await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(Resources.AlertTitleAttenzione, Resources.AlertControlloOrario, "OK");
+                        await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(Properties.Resources.AlertTitleAttenzione, Properties.Resources.AlertControlloOrario, "OK");
                     }
                 }
                 else
                 {
-                    await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(Resources.AlertTitleAttenzione, Resources.AlertSelezTipoAss, "OK");
+                    await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(Properties.Resources.AlertTitleAttenzione, Properties.Resources.AlertSelezTipoAss, "OK");
                 }
             }
             else
             {
-                await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(Resources.AlertTitleAttenzione, Resources.AlertControllaDate, "OK");
+                await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(Properties.Resources.AlertTitleAttenzione, Properties.Resources.AlertControllaDate, "OK");
             }
         }
 
@@ -170,7 +170,7 @@ namespace DipendenteAppCross.DipendenteApp.View
 
                 if (result != null)
                 {
-                    await ShowAlertAndActionElimina(Resources.AlertRichiestaEliminata, result.Message, "Ok", async () =>
+                    await ShowAlertAndActionElimina(Properties.Resources.AlertRichiestaEliminata, result.Message, "Ok", async () =>
                     {
                         await Navigation.PopAsync();
                     }

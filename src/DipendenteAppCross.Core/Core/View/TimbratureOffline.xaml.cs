@@ -1,4 +1,3 @@
-using DipendenteAppCross.Core.Constants;
 using DipendenteAppCross.Core.Interface;
 using DipendenteAppCross.Core.Models;
 using DipendenteAppCross.Core.Utility;
@@ -66,7 +65,7 @@ namespace DipendenteAppCross.Core.View
                                 Timbratura.Longitudine = position.Longitude.ToString().Replace(',', '.');
                             }catch(Exception ex)
                             {
-                                await DisplayAlert(Resources.AlertTitleAttenzione, Resources.AlertErrorAcquisizioneGps, "OK");
+                                await DisplayAlert(Properties.Resources.AlertTitleAttenzione, Properties.Resources.AlertErrorAcquisizioneGps, "OK");
                                 stackAcquisizioneGPSOffline.IsVisible = false;
                             }finally
                             {
@@ -94,7 +93,7 @@ namespace DipendenteAppCross.Core.View
 
             if (flInserito)
             {
-                await Application.Current.MainPage.DisplayAlert(Resources.AlertTitleInfo, Resources.LblEnter, "OK");
+                await Application.Current.MainPage.DisplayAlert(Properties.Resources.AlertTitleInfo, Properties.Resources.LblEnter, "OK");
                 await Navigation.PushAsync(new HomePage());
                 Navigation.RemovePage(this);
             }
@@ -139,7 +138,7 @@ namespace DipendenteAppCross.Core.View
                             }
                             catch (Exception ex)
                             {
-                                await DisplayAlert(Resources.AlertTitleAttenzione, Resources.AlertErrorAcquisizioneGps, "OK");
+                                await DisplayAlert(Properties.Resources.AlertTitleAttenzione, Properties.Resources.AlertErrorAcquisizioneGps, "OK");
                                 stackAcquisizioneGPSOffline.IsVisible = false;
                             }
                             finally
@@ -170,8 +169,8 @@ namespace DipendenteAppCross.Core.View
 
             if (flInserito)
             {
-                await Application.Current.MainPage.DisplayAlert(Resources.AlertTitleInfo, Resources.LblExit, "OK");
-                if(UserPreferences.LoadUltimoProdottoUsato() != null)
+                await Application.Current.MainPage.DisplayAlert(Properties.Resources.AlertTitleInfo, Properties.Resources.LblExit, "OK");
+                if(UserPreferences.LoadUltimoProdottoUsato() == null) await Navigation.PushAsync(new HomePage()); else if(UserPreferences.LoadUltimoProdottoUsato() != null)
                 { 
                         if(UserPreferences.LoadUltimoProdottoUsato().Equals(CacheConstants.PAIAPP))
                         {

@@ -6,7 +6,6 @@ using Xamarin.Forms.Xaml;
 
 using DipendenteAppCross.Core;
 using DipendenteAppCross.Core.Models;
-using DipendenteAppCross.Core.Utilities;
 using DipendenteAppCross.Core.Utility;
 
 namespace DipendenteAppCross.Quasato.View
@@ -71,10 +70,10 @@ namespace DipendenteAppCross.Quasato.View
                         odgQuasato.Add(item);
                     }
                 }
+            }
             viewModel.LstODGTimbrature = odgQuasato;
             viewModel.IsEmpty = !GeneralUtil.IsFilledList(odgQuasato);
                 
-            }
         }
 
 		protected override void OnAppearing()

@@ -35,7 +35,7 @@ namespace DipendenteAppCross.Core.Services
 		protected HttpClient client;
         LoginViewModel loginModel = null;
 
-        public RestService(bool FlConduit)
+        public RestService(bool FlConduit = false)
         {
             var nativeHandler = new ModernHttpClient.NativeMessageHandler()
             {
@@ -158,7 +158,7 @@ namespace DipendenteAppCross.Core.Services
                 loginModel = viewModel;
             }
 
-            var uri = new Uri(string.Format($"https://conduit.example:8445/Conduit/endpoints?chiaveAttivazione={chiaveAttivazione}"));
+            var uri = new Uri(string.Format($"{Constants.CONDUIT.ADDRESS}/Conduit/endpoints?chiaveAttivazione={chiaveAttivazione}"));
             var response = await connectAsync(uri, null, "SYNC");
             if (response != null && response.IsSuccessStatusCode)
             {
@@ -228,7 +228,7 @@ namespace DipendenteAppCross.Core.Services
         public async Task<string> GetLastVersionEPW()
         {
             string content = null;
-            string url = $"https://conduit.example:8445/MOBILE_APPS/versioniEpw2.txt?T=" + GeneralUtil.GetDateToday().ToLongTimeString();
+            string url = $"{Constants.CONDUIT.ADDRESS}/MOBILE_APPS/versioniEpw2.txt?T=" + GeneralUtil.GetDateToday().ToLongTimeString();
             var uri = new Uri(string.Format(url));
             var response = await connectAsync(uri, null, "SYNC");
             if (response != null && response.IsSuccessStatusCode)
@@ -241,7 +241,7 @@ namespace DipendenteAppCross.Core.Services
         public async Task<string> GetLastVersion(string versionEPW)
         {
             string content = null;
-            string url = $"https://conduit.example:8445/MOBILE_APPS/" + versionEPW + "/DIPENDENTE_APP/versione.txt?T=" + GeneralUtil.GetDateToday().ToLongTimeString();
+            string url = $"{Constants.CONDUIT.ADDRESS}/MOBILE_APPS/" + versionEPW + "/DIPENDENTE_APP/versione.txt?T=" + GeneralUtil.GetDateToday().ToLongTimeString();
             var uri = new Uri(string.Format(url));
             var response = await connectAsync(uri, null, "SYNC");
             if (response != null && response.IsSuccessStatusCode)
@@ -996,7 +996,7 @@ namespace DipendenteAppCross.Core.Services
                             DbHelper.DeleteOdgExtra();
                         }
                     }
-                    else if (response == null)
+                    else
                     {
                         SynchronitationService.getInstance().isSynchronizing = false;
                     }
@@ -1170,7 +1170,7 @@ namespace DipendenteAppCross.Core.Services
             {
                 loginModel = viewModel;
             }
-            var uri = new Uri(string.Format($"https://conduit.example:8445/Conduit/endpoints?chiaveAttivazione={chiaveAttivazione}"));
+            var uri = new Uri(string.Format($"{Constants.CONDUIT.ADDRESS}/Conduit/endpoints?chiaveAttivazione={chiaveAttivazione}"));
             var response = await connectAsync(uri, null, "SYNC");
             if (response != null && response.IsSuccessStatusCode && richiestaRecovery != null)
             {
@@ -1314,7 +1314,7 @@ namespace DipendenteAppCross.Core.Services
             {
                 loginModel = viewModel;
             }
-            var uri = new Uri(string.Format($"https://conduit.example:8445/Conduit/endpoints?chiaveAttivazione={chiaveAttivazione}"));
+            var uri = new Uri(string.Format($"{Constants.CONDUIT.ADDRESS}/Conduit/endpoints?chiaveAttivazione={chiaveAttivazione}"));
             var response = await connectAsync(uri, null, "SYNC");
             if (response != null && response.IsSuccessStatusCode)
             {
@@ -1354,8 +1354,8 @@ namespace DipendenteAppCross.Core.Services
             return null;
         }
 
-        public async Task<List<OrdineDelGiorno>> FindOdg(DateTime DataInizio, DateTime DataFine, string NumeroServizio, string IdDipendente,
-            bool FlFiltroDipendente, string TagLetto)
+        public async Task<List<OrdineDelGiorno>> FindOdg(DateTime DataInizio, DateTime DataFine, string NumeroServizio, string IdDipendente = null,
+            bool FlFiltroDipendente = false, string TagLetto = null)
         {
             ConfigurazioneApp UserInfo = UserPreferences.LoadConfigurazioneApp();
             List<OrdineDelGiorno> lstOdg = null;

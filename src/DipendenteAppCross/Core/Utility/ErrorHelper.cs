@@ -9,7 +9,7 @@ namespace DipendenteAppCross.Core.Utility
         #region Tools
 
 
-        public static async void ManageError(Exception ex)
+        public static async void ManageError(this Exception ex)
         {
             Debug.WriteLine(ex);
             Debug.WriteLine(ex.StackTrace);

@@ -22,7 +22,7 @@ namespace DipendenteAppCross.Core.Utility
                 .Select(s => s[random.Next(s.Length)]).ToArray());
             var strTempDate = (string)null;
 
-            string[] crumbs = { "yyyy", "MM", "dd", "HH", "mm", "ss", "SSS" };
+            string[] crumbs = { "yyyy", "MM", "dd", "HH", "mm", "ss", "fff" };
             var yy = tempDate.ToString(crumbs[0]);
             var MM = tempDate.ToString(crumbs[1]);
             var dd = tempDate.ToString(crumbs[2]);
@@ -39,7 +39,7 @@ namespace DipendenteAppCross.Core.Utility
         }
 
 
-        public static bool isFilledString(string stringa)
+        public static bool isFilledString(this string stringa)
         {
             return !isEmptyString(stringa);
         }
@@ -86,7 +86,7 @@ namespace DipendenteAppCross.Core.Utility
 
             return log;
         }
-        public static bool IsFilledList<T>(List<T> list)
+        public static bool IsFilledList<T>(this List<T> list)
         {
             return list != null && list.Count() > 0;
         }

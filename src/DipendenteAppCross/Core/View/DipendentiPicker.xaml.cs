@@ -108,7 +108,7 @@ namespace DipendenteAppCross.Core.View
             DipendenteAppCross.Core.Services.RestService restService = new DipendenteAppCross.Core.Services.RestService(false);
             List<OrdineDelGiorno> LstOdg = await restService.FindOdg(selectedItem.Id, DtODG.Date,DtODG.Date, null, true, flCaricaOdgByDtPaghe, null,true);
             multipleSelection.IsVisible = true;
-            viewModel.LstODG = new ObservableCollection<OrdineDelGiorno>(LstOdg);
+            viewModel.LstODG = new ObservableCollection<OrdineDelGiorno>(LstOdg ?? new List<OrdineDelGiorno>());
 
         }
 

@@ -1,9 +1,7 @@
 using System;
 using System.Linq;
 using System.Collections.Generic;
-using DipendenteAppCross.Core.Exceptions;
 using DipendenteAppCross.Core.Interface;
-using DipendenteAppCross.Core.Manager;
 using DipendenteAppCross.Core.Models;
 using DipendenteAppCross.Core.Utility;
 
@@ -11,7 +9,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using DipendenteAppCross.DipendenteApp;
 using DipendenteAppCross.DipendenteApp.Models;
-using DipendenteAppCross.DipendenteApp.Utility;
 using DipendenteAppCross.DipendenteApp.View;
 
 namespace DipendenteAppCross.Core.View

@@ -39,7 +39,7 @@ namespace DipendenteAppCross.View
             WrapperConfigurazioneApp Settings = UserPreferences.LoadSettings();
             foreach (AbilitaFunzione item in Settings.LstFunzioni)
             {
-                if (item.TipoAbilitazione.Codice.Equals(CacheConstants.OPE20))
+                if (item.TipoAbilitazione.Codice.Equals(CacheConstants.OPE20) && item.FlAbilitato)
                 {
                     if(!UserPreferences.LoadOdgsQuasato().IsFilledList())
                     {

@@ -224,6 +224,7 @@ namespace DipendenteAppCross.DipendenteApp.View
             if (OdgSelected != null)
             {
                 OrdineDelGiorno Odg = OdgSelected.ElementAt(0);
+                ReqDettaglio = new HashSet<RichiestaCambioTurnoDett>();
 
                 foreach (OrdineDelGiorno item in OdgSelected)
                 {

@@ -1,7 +1,5 @@
 using DipendenteAppCross.Core;
-using DipendenteAppCross.Core.Interfaces;
 using DipendenteAppCross.Core.View;
-using DipendenteAppCross.DipendenteApp.Services;
 using DipendenteAppCross.DipendenteApp.ViewModels;
 using Plugin.FirebasePushNotification;
 using Xamarin.Forms;

@@ -31,7 +31,7 @@ namespace DipendenteAppCross.Quasato.View
                     await Application.Current.MainPage.DisplayAlert(DipendenteAppCross.Properties.Resources.AlertTitleInfo,
                         DipendenteAppCross.Properties.Resources.AlertODGRimandatoOK, "OK");
                     var masterDetPage = Application.Current.MainPage as MasterDetailPage;
-                    masterDetPage.Detail = new NavigationPage(new HomePage());
+                    masterDetPage.Detail = new NavigationPage(masterDetPage is MainPageQuasato ? (Page)new HomePageQuasato() : new HomePage());
                     Navigation.RemovePage(this);
                 }
                 else

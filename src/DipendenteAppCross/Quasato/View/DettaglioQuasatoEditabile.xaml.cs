@@ -102,7 +102,7 @@ namespace DipendenteAppCross.Quasato.View
                         Odg.LstAttivita = new ObservableCollection<AttivitaOdgMobile>();
 
                     Odg.LstAttivita.Add(AttivitaExtra);
-                    var lst = UserPreferences.LoadOdgsQuasato();
+                    var lst = UserPreferences.LoadOdgsQuasato() ?? new List<OrdineDelGiorno>();
                     if (GeneralUtil.IsFilledList(lst))
                         for (int i = lst.Count - 1; i >= 0; i--)
                             if (Odg.IdOrdineGiorno == lst.ElementAt(i).IdOrdineGiorno)
@@ -154,7 +154,7 @@ namespace DipendenteAppCross.Quasato.View
         {
             var bindingContext = ((SwitchCell) sender).BindingContext as AttivitaOdgMobile;
             foreach (var aos in viewAttivitaModel.LstAttivita)
-                if (aos.Id.Equals(bindingContext.Id))
+                if (aos.Equals(bindingContext))
                     try
                     {
                         aos.IsAttSelected = e.Value;
@@ -345,7 +345,7 @@ namespace DipendenteAppCross.Quasato.View
                     }
 
                     //ABILITO CAMBIO TURNO AUTOMATICO
-                    if (item.TipoAbilitazione.Codice.Equals(CacheConstants.OPE3))
+                    if (item.TipoAbilitazione.Codice.Equals(CacheConstants.OPE2))
                         FlCambioTurnoAutomatico = item.FlAbilitato;
                 }
         }

@@ -39,7 +39,7 @@ namespace DipendenteAppCross.Quasato.View
             HomePageViewModel.Current.IsLoaded = Properties.Resources.LblDownProgress;
             RestService serviceRest = new RestService();
             var TempOdg = await serviceRest.FindOdg(DateTime.Now.Date, DateTime.Now.Date, null, UserPreferences.LoadUserSelected());
-            UserPreferences.SaveOdgsQuasato(TempOdg);
+            if (TempOdg != null) UserPreferences.SaveOdgsQuasato(TempOdg);
         }
 
         private async void VerificaAggiornamenti()

@@ -1,4 +1,3 @@
-using DipendenteAppCross.Core.Enums;
 using DipendenteAppCross.Core.Models;
 using DipendenteAppCross.Core.Services;
 using DipendenteAppCross.Core.ViewModels;

@@ -44,7 +44,7 @@ namespace DipendenteAppCross.DipendenteApp.View
             viewModel.ListaAnni = listaAnni;
             viewModel.selected = yearNow;
             viewModel.RefreshCommand.Execute(null);
-            yearPicker.SelectedItem = listaAnni[10];
+            yearPicker.SelectedItem = listaAnni[0];
         }
 
         async void Handle_ItemSelected(object sender, SelectedItemChangedEventArgs e)

@@ -1,8 +1,6 @@
 using DipendenteAppCross.Core.Models;
 using DipendenteAppCross.Core.Services;
 using DipendenteAppCross.Core.Utility;
-using DipendenteAppCross.DipendenteApp.Model;
-using DipendenteAppCross.Styles.Style;
 using System.Collections.Generic;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -15,7 +15,6 @@ using System.Linq;
 using DipendenteAppCross.DipendenteApp.Models;
 using Plugin.Connectivity;
 using Plugin.FirebasePushNotification;
-using DipendenteAppCross.Core.Provider;
 using DipendenteAppCross.Core.ViewModels;
 using DipendenteAppCross.View;
 using DipendenteAppCross.Quasato.Models;
@@ -68,7 +67,7 @@ namespace DipendenteAppCross.Quasato.View
             }
 
             User user = UserPreferences.LoadUserInformation();
-            this.textTitolo.Text = Resources.LblCiao + " " + user.Nome + " " + user.Cognome;
+            this.textTitolo.Text = Properties.Resources.LblCiao + " " + user?.Nome + " " + user?.Cognome;
 
             if (user != null && user.LstSoggetti != null)
             {
@@ -106,7 +105,7 @@ namespace DipendenteAppCross.Quasato.View
 
                         bool IsConnected = CrossConnectivity.Current.IsConnected;
 
-                        if (FlAbilitaOffline)
+                        if (FlAbilitaOffline || IsConnected)
                         {
                             List<OrdineDelGiorno> LstOdg = UserPreferences.LoadOdgsQuasato();
 
@@ -136,7 +135,7 @@ namespace DipendenteAppCross.Quasato.View
                 }
                 else
                 {
-                    await App.Current.MainPage.DisplayAlert(Resources.AlertTitleInfo, Resources.LblNoTimbratura, "OK");
+                    await App.Current.MainPage.DisplayAlert(Properties.Resources.AlertTitleInfo, Properties.Resources.LblNoTimbratura, "OK");
                 }
 
             }
@@ -339,7 +338,7 @@ namespace DipendenteAppCross.Quasato.View
 
             MasterPageItem item = new MasterPageItem()
             {
-                Title = Resources.TitleHomePage,
+                Title = Properties.Resources.TitleHomePage,
                 IconSource = "md-home",
                 TargetType = typeof(HomePageQuasato),
                 Visibile = true,
@@ -348,7 +347,7 @@ namespace DipendenteAppCross.Quasato.View
                 FlAbilitato = true
 
             };
-            lst.Add(item);
+            lst = new List<MasterPageItem> { item };
 
             listView.ItemsSource = lst;
         }

@@ -125,7 +125,7 @@ namespace DipendenteAppCross.Core.View
             if (DateTime.Compare(viewModel.DtInizio, viewModel.DtFine) > 0)
             {
                 dtFinePicker.Date = dtInizioPicker.Date;
-                UserPreferences.SaveDataInizio(dtInizioPicker.Date);
+                UserPreferences.SaveDataFine(dtInizioPicker.Date);
             }
         }
 
@@ -176,7 +176,7 @@ namespace DipendenteAppCross.Core.View
 
         void btnOrdinamento_Toggled(object sender, ToggledEventArgs e)
         {
-            var sw = sender as Switch;
+            var sw = sender as Xamarin.Forms.Switch;
             if (sw != null && sw.IsToggled)
             {
                 viewModel.SortingField = "getDtOrdineGiorno";

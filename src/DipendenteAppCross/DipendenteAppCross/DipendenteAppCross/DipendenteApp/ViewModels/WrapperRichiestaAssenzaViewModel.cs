@@ -204,7 +204,7 @@ namespace DipendenteAppCross.DipendenteApp.ViewModels
                 try
                 {
                     IsLoading = true;
-                    var ret = await new RestService(false).FindRiepilogoAssenze(IdDipendente, Counter, PageSize);
+                    var ret = await new RestService(false).FindRiepilogoAssenze(IdDipendente, 0, PageSize);
                     if (ret != null)
                     {
                         LstAssenze = new ObservableCollection<WrapperRichiestaAssenza>(ret.Content);

@@ -1,0 +1,116 @@
+// The test world: the server stand-in on a free loopback port, a fresh data folder, the head's platform
+// services (Piattaforma.Registra), alerts answered and recorded, and App started as the head starts it.
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using DipendenteAppCross;
+using DipendenteAppCross.Core.Models;
+using DipendenteAppCross.Core.Services;
+using DipendenteAppCross.Host;
+using DipendenteServer;
+using Xamarin.Forms;
+using Xamarin.Forms.Internals;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace DipendenteAppCross.Tests
+{
+    public sealed class Ambiente : IAsyncDisposable
+    {
+        public ServerStandIn Server { get; private set; }
+        public string Cartella { get; private set; }
+        public App App { get; private set; }
+        public ConcurrentQueue<AlertArguments> Avvisi { get; } = new ConcurrentQueue<AlertArguments>();
+        public ConcurrentQueue<Uri> Indirizzi { get; } = new ConcurrentQueue<Uri>();
+        public bool RispostaAvvisi { get; set; } = true;
+
+        public static async Task<Ambiente> Crea(string utente = null, string password = null, string cartella = null)
+        {
+            var a = new Ambiente();
+            a.Server = await ServerStandIn.StartAsync();
+            a.Cartella = cartella ?? Path.Combine(Path.GetTempPath(), "dipendente-test-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(a.Cartella);
+            Environment.SetEnvironmentVariable("DIPENDENTE_CONDUIT", a.Server.BaseUrl);
+            Environment.SetEnvironmentVariable("DIPENDENTE_DATA", a.Cartella);
+            Environment.SetEnvironmentVariable("DIPENDENTE_OFFLINE", null);
+            Environment.SetEnvironmentVariable("DIPENDENTE_GPS", null);
+            Piattaforma.Registra();
+            MessagingCenter.Subscribe<Page, AlertArguments>(a, Page.AlertSignalName, (p, args) =>
+            {
+                a.Avvisi.Enqueue(args);
+                args.SetResult(a.RispostaAvvisi);
+            });
+            Forms.OpenUriAction = u => a.Indirizzi.Enqueue(u);
+            if (utente != null)
+            {
+                await a.Attiva(utente, password);
+            }
+            return a;
+        }
+
+        // A device already activated: what a successful activation leaves stored, written by the app's own
+        // calls (the product-activation check stays in force, so activation itself cannot get this far).
+        public async Task Attiva(string utente, string password)
+        {
+            new App();
+            UserPreferences.SaveConfigurazioneApp(new ConfigurazioneApp
+            {
+                ChiaveAttivazione = Server.ActivationKey,
+                Username = utente,
+                Password = password,
+                Tenant = Server.Tenant,
+                EndPoint = Server.EndPoint,
+            });
+            await new RestService(false).SyncUserLogged();
+            Assert.NotNull(UserPreferences.LoadUserInformation());
+        }
+
+        public App Avvia()
+        {
+            App = new App();
+            App.SendStart();
+            return App;
+        }
+
+        public Page Visibile => Application.Current.GetVisiblePage();
+
+        public static async Task<T> Attendi<T>(Func<T> valore, int millisecondi = 15000)
+        {
+            var fine = DateTime.UtcNow.AddMilliseconds(millisecondi);
+            while (true)
+            {
+                T v = default(T);
+                try
+                {
+                    v = valore();
+                }
+                catch (Exception) when (DateTime.UtcNow < fine)
+                {
+                }
+                if (v is bool b ? b : v != null)
+                {
+                    return v;
+                }
+                if (DateTime.UtcNow >= fine)
+                {
+                    throw new TimeoutException("condizione non raggiunta");
+                }
+                await Task.Delay(20);
+            }
+        }
+
+        public Task<T> AttendiPagina<T>() where T : Page => Attendi(() => Visibile as T);
+
+        public Task<AlertArguments> AttendiAvviso(string testo) =>
+            Attendi(() => Avvisi.FirstOrDefault(x => (x.Message ?? "").Contains(testo) || (x.Title ?? "").Contains(testo)));
+
+        public async ValueTask DisposeAsync()
+        {
+            MessagingCenter.Unsubscribe<Page, AlertArguments>(this, Page.AlertSignalName);
+            await Server.DisposeAsync();
+        }
+    }
+}

@@ -46,6 +46,8 @@ namespace DipendenteAppCross.Core.View
         {
             try
             {
+                //solo la pagina di login visibile legge il badge
+                if (Application.Current.MainPage.Navigation.NavigationStack.LastOrDefault() != this) return;
                 Tagletto = ReadNDEFMEssage(e.NdefMessage);
                 if (!String.IsNullOrEmpty(Tagletto) && Tagletto.Split('@').Length == 3)
                 {

@@ -149,6 +149,22 @@ namespace Xamarin.Forms.Xaml
         static object Construct(Type type, XElement el, Context ctx)
         {
             var ctors = type.GetConstructors(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+            var argsEl = el.Elements().FirstOrDefault(IsXArguments);
+            if (argsEl != null)
+            {
+                var args = argsEl.Elements().Select(a => Create(a, ctx)).ToArray();
+                var factory = (string)el.Attribute(XName.Get("FactoryMethod", X2009));
+                var candidates = factory != null
+                    ? type.GetMethods(BindingFlags.Public | BindingFlags.Static).Where(m => m.Name == factory).Cast<MethodBase>()
+                    : ctors;
+                foreach (var c in candidates)
+                {
+                    var ps = c.GetParameters();
+                    if (ps.Length != args.Length || !ps.Select((p, i) => IsAssignable(args[i], p.ParameterType)).All(b => b)) continue;
+                    return c is ConstructorInfo ci ? ci.Invoke(args) : c.Invoke(null, args);
+                }
+                throw Err(ctx, argsEl, $"No {factory ?? "constructor"} of {type.FullName} takes ({string.Join(", ", args.Select(a => a?.GetType().Name ?? "null"))})");
+            }
             var cs = el.Attribute("CachingStrategy");
             if (cs != null)
             {
@@ -199,6 +215,7 @@ namespace Xamarin.Forms.Xaml
             {
                 if (node is XElement child)
                 {
+                    if (IsXArguments(child)) continue;
                     if (IsPropertyElement(child)) SetPropertyElement(obj, child, ctx);
                     else AddContent(obj, Create(child, ctx), child, ctx);
                 }
@@ -212,6 +229,8 @@ namespace Xamarin.Forms.Xaml
         }
 
         static bool IsPropertyElement(XElement e) => e.Name.LocalName.IndexOf('.') > 0;
+
+        static bool IsXArguments(XElement e) => e.Name.LocalName == "Arguments" && (e.Name.NamespaceName == X2009 || e.Name.NamespaceName == X2006);
 
         static void SetAttribute(object obj, XElement el, XAttribute a, Context ctx)
         {

@@ -108,7 +108,7 @@ namespace DipendenteAppCross.DipendenteApp.View
             {
                 if (tipoAssenzaPicker.SelectedItem != null)
                 {
-                    if (!((Assenza)tipoAssenzaPicker.SelectedItem).FlOre || (((Assenza)tipoAssenzaPicker.SelectedItem).FlOre && !Convert.ToString(timeInizio.Time).Equals(Convert.ToString(timeFine.Time))))
+                    if (!((Assenza)tipoAssenzaPicker.SelectedItem).FlOre || (((Assenza)tipoAssenzaPicker.SelectedItem).FlOre && timeFine.Time > timeInizio.Time))
                     {
                         RichiestaAssenza RichiestaAssenza = new RichiestaAssenza();
                         string IdDipendente = UserPreferences.LoadUserSelected();

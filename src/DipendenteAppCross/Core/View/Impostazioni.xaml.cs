@@ -58,6 +58,7 @@ namespace DipendenteAppCross.Core.View
             {
                 UserPreferences.SaveUserSelected(selAssociato.IdDipendente);
                 UserPreferences.SaveNumBadgeSelected(selAssociato.NumBadge);
+                new Services.RestService(false).ConfigurationSettings(selAssociato.IdDipendente);
                 MasterDetailPage mPage = Application.Current.MainPage as MasterDetailPage;
                 MasterPage masterPage = mPage.Master as MasterPage;
                 masterPage.SetTextAzienda(selAssociato.NomeAzienda);

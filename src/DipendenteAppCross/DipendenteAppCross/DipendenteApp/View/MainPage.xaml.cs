@@ -16,7 +16,6 @@ namespace DipendenteAppCross.DipendenteApp.View
         public MainPage(bool viewLaunch)
         {
             InitializeComponent();
-            Detail = new NavigationPage(new HomePage());
             MasterPage.IsVisible = viewLaunch;
             SetConfiguratione();
         }

@@ -115,6 +115,8 @@ public sealed class Store
         var id = S(t, "id");
         if (id == null) return null;
         if (Clockings.Any(c => S(c, "id") == id)) return id;           // idempotent: already stored
+        // A service code read offline by NFC is checked here (the app could not): unknown ones are not stored nor confirmed.
+        if (S(t, "numServizio") is string ns && !Services.Any(v => S(v, "riga") == ns)) return null;
         t = Clean(t);
         JsonObject odg = null;
         if (S(t, "jsonOdgExtraCreato") is string js && JsonNode.Parse(js) is JsonObject ex)

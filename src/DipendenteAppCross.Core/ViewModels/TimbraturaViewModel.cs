@@ -228,6 +228,7 @@ namespace DipendenteAppCross.Core.ViewModels
                     }
 
                     LstODGTimbrature = odgAttivi;
+                    IsEmpty = !GeneralUtil.IsFilledList(odgAttivi);
                     PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(LstODGTimbrature)));
                 }
                 catch (Exception excep)

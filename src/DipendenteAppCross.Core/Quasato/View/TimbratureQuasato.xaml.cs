@@ -7,6 +7,7 @@ using Xamarin.Forms.Xaml;
 using DipendenteAppCross.Core;
 using DipendenteAppCross.Core.Models;
 using DipendenteAppCross.Core.Utility;
+using Plugin.Connectivity;
 
 namespace DipendenteAppCross.Quasato.View
 {
@@ -42,7 +43,7 @@ namespace DipendenteAppCross.Quasato.View
             this.btnExtra.IsVisible = FlAbilitaExtra;
             this.FlAbilitaExtra = FlAbilitaExtra;
             this.FlCambioTurnoAutomatico = FlCambioTurnoAutomatico;
-            if (!FlCambioTurnoAutomatico)
+            if (!FlCambioTurnoAutomatico && CrossConnectivity.Current.IsConnected)
             {
                 viewModel.RefreshCommand.Execute(null);
             }

@@ -14,7 +14,7 @@ namespace DipendenteAppCross.Core.Utility
             var connection = DependencyService.Get<ISQLiteDb>().GetConnection();
 
             if (connection != null)
-                connection.CreateTableAsync<TimbraturaDipendente>();
+                connection.CreateTableAsync<TimbraturaDipendente>().Wait();
         }
 
         public static bool InsertTimbrature(TimbraturaDipendente NewTimbratura)
@@ -26,7 +26,7 @@ namespace DipendenteAppCross.Core.Utility
             {
                 try
                 {
-                    connection.InsertAsync(NewTimbratura);
+                    connection.InsertAsync(NewTimbratura).Wait();
                     Inserita = true;
                 }
                 catch (Exception)
@@ -74,7 +74,7 @@ namespace DipendenteAppCross.Core.Utility
             var connection = DependencyService.Get<ISQLiteDb>().GetConnection();
 
             if (connection != null)
-                connection.CreateTableAsync<LogExeptionApp>();
+                connection.CreateTableAsync<LogExeptionApp>().Wait();
         }
 
         public static void CreateTableLogApps()
@@ -82,7 +82,7 @@ namespace DipendenteAppCross.Core.Utility
             var connection = DependencyService.Get<ISQLiteDb>().GetConnection();
 
             if (connection != null)
-                connection.CreateTableAsync<LogApp>();
+                connection.CreateTableAsync<LogApp>().Wait();
         }
         public static bool InsertLogApp(LogApp log)
         {
@@ -93,7 +93,7 @@ namespace DipendenteAppCross.Core.Utility
             {
                 try
                 {
-                    connection.InsertAsync(log);
+                    connection.InsertAsync(log).Wait();
                     Inserita = true;
                 }
                 catch (Exception)
@@ -153,7 +153,7 @@ namespace DipendenteAppCross.Core.Utility
             {
                 try
                 {
-                    connection.InsertAsync(log);
+                    connection.InsertAsync(log).Wait();
                     Inserita = true;
                 }
                 catch (Exception)

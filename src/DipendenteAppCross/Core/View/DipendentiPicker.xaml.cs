@@ -107,6 +107,8 @@ namespace DipendenteAppCross.Core.View
             Sostituto = selectedItem;
             DipendenteAppCross.Core.Services.RestService restService = new DipendenteAppCross.Core.Services.RestService(false);
             List<OrdineDelGiorno> LstOdg = await restService.FindOdg(selectedItem.Id, DtODG.Date,DtODG.Date, null, true, flCaricaOdgByDtPaghe, null,true);
+            OdgSelected.Clear();
+            (LoginCommand as Command).ChangeCanExecute();
             multipleSelection.IsVisible = true;
             viewModel.LstODG = new ObservableCollection<OrdineDelGiorno>(LstOdg ?? new List<OrdineDelGiorno>());
 

@@ -90,6 +90,8 @@ namespace DipendenteAppCross.DipendenteApp.View
                 {
                     List<OrdineDelGiorno> LstOdg = await new RestService().FindOdg(IdDipendente, dtPicker.Date, dtPicker.Date, null, true, flCaricaOdgByDtPaghe, null, true);
                     List<OrdineDelGiorno> LstOdgFiltrati = new List<OrdineDelGiorno>();
+                    OdgSelected.Clear();
+                    (RefreshCommand as Command)?.ChangeCanExecute();
 
                     if (GeneralUtil.IsFilledList(LstOdg))
                     {

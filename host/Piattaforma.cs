@@ -61,6 +61,8 @@ namespace DipendenteAppCross.Host
 
             if (Interlocked.Exchange(ref pushSottoscritto, 1) == 0)
                 CrossFirebasePushNotification.Current.OnNotificationOpened += (s, e) => ApriNotifica(e.Data);
+            // MainApplication initialises the plugin with auto-registration at every launch (also after a logout).
+            CrossFirebasePushNotification.Current.RegisterForPushNotifications();
         }
 
         /// <summary>

@@ -11,7 +11,6 @@ using DipendenteAppCross.DipendenteApp.Models;
 using DipendenteAppCross.DipendenteApp.View;
 using DipendenteAppCross.Host;
 using DipendenteAppCross.Quasato.View;
-using DipendenteServer;
 using NdefLibrary.Ndef;
 using Plugin.FirebasePushNotification;
 using Xamarin.Forms;
@@ -31,10 +30,7 @@ namespace DipendenteAppCross.Tests
             await using var a = await Ambiente.Crea();
             a.Avvia();
             var login = await a.AttendiPagina<LoginPage>();
-            login.FindByName<Entry>("code").Text = a.Server.ActivationKey;
-            login.FindByName<Entry>("user").Text = "mrossi";
-            login.FindByName<Entry>("password").Text = "Rossi2026!";
-            login.FindByName<Button>("btnAttivaApp").SendClicked();
+            await Attiva(login, a.Server.ActivationKey, "mrossi", "Rossi2026!");
             await a.AttendiAvviso(MessaggioProdotto);
             Assert.Null(UserPreferences.LoadConfigurazioneApp());
             Assert.False(((LoginViewModel)login.BindingContext).IsLoading);
@@ -81,8 +77,9 @@ namespace DipendenteAppCross.Tests
         {
             await using var a = await Ambiente.Crea();
             a.Avvia();
-            var login = await a.AttendiPagina<LoginPage>();
-            login.FindByName<Label>("BtnRecuperoPasswordLabel").GestureRecognizers.OfType<TapGestureRecognizer>().Single().Command.Execute(null);
+            var etichetta = (await a.AttendiPagina<LoginPage>()).FindByName<Label>("BtnRecuperoPasswordLabel");
+            Assert.Equal(Properties.Resources.LblRecPassword, etichetta.Text);
+            etichetta.GestureRecognizers.OfType<TapGestureRecognizer>().Single().Command.Execute(null);
             var recupero = await a.AttendiPagina<RecoveryPage>();
             await Recupera(recupero, a.Server.ActivationKey, "laura.bianchi@alfaservizi.example");
             await a.AttendiAvviso("Ti abbiamo inviato una mail");
@@ -107,10 +104,10 @@ namespace DipendenteAppCross.Tests
 
         // ---------- Dopo l'attivazione (FindUserByCredentials) ----------
 
-        // The licence check always answers false, so FindUserByCredentials is called directly, on the
-        // configuration the activation has stored once the conduit answered. It ends by resetting the
-        // LoginViewModel that only the activation chain hands to a RestService: the page's own view model is
-        // handed over by RecoveryPassword's public path (without a request it stops after the conduit lookup).
+        // The licence check always answers false, so FindUserByCredentials is called directly (as the issue
+        // allows), on the configuration activation stores once the conduit has answered. It resets the
+        // LoginViewModel that only the activation chain hands to a RestService; here the LoginPage's own view
+        // model is handed over by RecoveryPassword's public path (with no request it stops after the conduit).
         [Theory]
         [InlineData("mrossi", "Rossi2026!", "U1", "D1", "0001", typeof(LauncherPage))]
         [InlineData("lbianchi", "Bianchi2026!", "U2", "D2", "0002", typeof(MainPage))]
@@ -217,7 +214,7 @@ namespace DipendenteAppCross.Tests
         public async Task LogoutDaiDueMenuTornaAlLoginSvuotaIDatiEAnnullaIlPush(string utente, string password)
         {
             await using var a = await Ambiente.Crea(utente, password);
-            await CrossFirebasePushNotification.Current.RegisterForPushNotifications();
+            Assert.True(CrossFirebasePushNotification.Device.IsRegistered);
             a.Avvia();
             var main = await Ambiente.Attendi(() => a.App.MainPage as MasterDetailPage);
             main.Master.FindByName<Label>("lblLogout").GestureRecognizers.OfType<TapGestureRecognizer>().Single().Command.Execute(null);

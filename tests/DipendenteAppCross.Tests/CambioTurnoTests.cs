@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using DipendenteAppCross.Core.Models;
 using DipendenteAppCross.Core.View;
@@ -25,9 +24,6 @@ namespace DipendenteAppCross.Tests
             var lista = pagina.FindByName<ListView>("lstCambio");
             await Ambiente.Attendi(() => lista.TemplatedItems.Count == 3);
             Assert.Equal(new[] { "000020", "000019", "000018" }, Righe(lista).Select(r => r.Numero));
-            var ct5 = Righe(lista)[0];
-            Assert.Equal("BIANCHI LAURA", ct5.Richiedente.Alias);
-            Assert.Equal("ROSSI MARIO", ct5.Sostituto.Alias);
             var riga = Testi(lista.TemplatedItems[0]);
             Assert.Contains("000020", riga);
             Assert.Contains("BIANCHI LAURA", riga);
@@ -38,7 +34,7 @@ namespace DipendenteAppCross.Tests
             Assert.Equal(Color.Orange, Colore(lista, 1));       // attende l'operativo (passo 22)
             Assert.Equal(Color.Red, Colore(lista, 2));
 
-            a.Server.Store.Answer("D1", "CT5", "CT5-S2", 2);
+            a.Server.Store.Answer("D1", "CT5", "CT5-S2", 2);   // D1 rifiuta da un altro dispositivo
             lista.SendRefreshing();
             await Ambiente.Attendi(() => !lista.IsRefreshing && Righe(lista)[0].CodiceCondizione == 2);
             Assert.Contains("Rifiutata", Testi(lista.TemplatedItems[0]));

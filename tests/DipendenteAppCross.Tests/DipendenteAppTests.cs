@@ -104,7 +104,7 @@ namespace DipendenteAppCross.Tests
             main.Master.FindByName<Label>("lblLogout").GestureRecognizers.OfType<TapGestureRecognizer>().Single().Command.Execute(null);
             await a.AttendiPagina<LoginPage>();
             await Ambiente.Attendi(() => a.Server.Store.Logs.Any(l => (string)l["tipoOperazione"] == "LOGOUT" && (string)l["utenteDispositivo"] == "D2"));
-            Assert.Null(UserPreferences.LoadConfigurazioneApp());
+            await Ambiente.Attendi(() => UserPreferences.LoadConfigurazioneApp() == null);
         }
 
         // ---------- HomePage ----------

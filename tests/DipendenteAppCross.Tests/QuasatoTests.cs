@@ -4,9 +4,9 @@ using System.Linq;
 using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using DipendenteAppCross.Core.Models;
+using DipendenteAppCross.Core.Services;
 using DipendenteAppCross.Core.Utility;
 using DipendenteAppCross.Core.View;
-using DipendenteAppCross.Core.ViewModels;
 using DipendenteAppCross.Host;
 using DipendenteAppCross.Quasato.View;
 using DipendenteServer;
@@ -49,7 +49,7 @@ namespace DipendenteAppCross.Tests
             Piattaforma.Nfc.ReadTag(new NdefMessage { new NdefTextRecord { LanguageCode = "it", Text = testo } });
         }
 
-        static async Task<List<OrdineDelGiorno>> OdgMostrati(Ambiente a, TimbratureQuasato pagina, int quanti)
+        static async Task<List<OrdineDelGiorno>> OdgMostrati(TimbratureQuasato pagina, int quanti)
         {
             var lista = pagina.FindByName<ListView>("lstODGTimbratureQuasato");
             return await Ambiente.Attendi(() =>
@@ -82,12 +82,49 @@ namespace DipendenteAppCross.Tests
         static Button Pulsante(Page pagina, string testo) =>
             Discendenti(pagina).OfType<Button>().First(b => b.Text == testo);
 
-        // The menu: tapping its Home entry makes a new HomePageQuasato (every page start uploads stored clockings).
+        // The menu: tapping its Home entry makes a new HomePageQuasato (every page start uploads stored clockings,
+        // unless an upload is still under way).
         static async Task TornaAllaHome(Ambiente a, MainPageQuasato main)
         {
+            await Ambiente.Attendi(() => !SynchronitationService.getInstance().isSynchronizing);
             var vecchia = a.Visibile;
             main.Master.FindByName<ListView>("listView").NotifyRowTapped(0);
             await Ambiente.Attendi(() => a.Visibile is HomePageQuasato && a.Visibile != vecchia);
+        }
+
+        // A tag read on the menu opens the service's list of today's work orders.
+        static async Task<TimbratureQuasato> ApriServizio(Ambiente a, string tag, int quanti)
+        {
+            var prima = a.Visibile;
+            LeggiTag(tag);
+            var pagina = await Ambiente.Attendi(() => a.Visibile is TimbratureQuasato t && t != prima ? t : null);
+            await OdgMostrati(pagina, quanti);
+            return pagina;
+        }
+
+        // Taps the work order in the service's list.
+        static async Task<T> Tocca<T>(Ambiente a, TimbratureQuasato pagina, string idOdg) where T : Page
+        {
+            var lista = pagina.FindByName<ListView>("lstODGTimbratureQuasato");
+            lista.NotifyRowTapped(lista.ItemsSource.Cast<OrdineDelGiorno>().ToList().FindIndex(o => o.IdOrdineGiorno == idOdg));
+            return await a.AttendiPagina<T>();
+        }
+
+        static async Task<RimandaODGQuasato> ApriNonGestiti(Ambiente a, int quanti)
+        {
+            var servizio = await ApriServizio(a, "SRV001", 1);
+            servizio.FindByName<Button>("btnODGNonGestiti").SendClicked();
+            var pagina = await a.AttendiPagina<RimandaODGQuasato>();
+            var lista = pagina.FindByName<ListView>("lstODGRimanda");
+            await Ambiente.Attendi(() => lista.TemplatedItems.Count == quanti);
+            return pagina;
+        }
+
+        static async Task<DettaglioRimandaOdgQuasato> ApriRimanda(Ambiente a, RimandaODGQuasato pagina, string idOdg)
+        {
+            var lista = pagina.FindByName<ListView>("lstODGRimanda");
+            lista.NotifyRowTapped(lista.ItemsSource.Cast<OrdineDelGiorno>().ToList().FindIndex(o => o.IdOrdineGiorno == idOdg));
+            return await a.AttendiPagina<DettaglioRimandaOdgQuasato>();
         }
 
         [Fact]
@@ -191,13 +228,16 @@ namespace DipendenteAppCross.Tests
             await using var a = await CreaNeri();
             await ApriQuasato(a);
 
-            LeggiTag("SRV001");
-            var pagina = await a.AttendiPagina<TimbratureQuasato>();
-            var odg = await OdgMostrati(a, pagina, 1);
+            var pagina = await ApriServizio(a, "SRV001", 1);
+            var odg = await OdgMostrati(pagina, 1);
             Assert.Equal("O301", odg[0].IdOrdineGiorno);
             Assert.Equal(FontAttributes.Bold, odg[0].FontAttributes);
             Assert.Equal("Non letto", odg[0].StatusOdg);
             Assert.False(pagina.FindByName<Label>("noOdg").IsVisible);
+
+            LeggiTag("");
+            await a.AttendiAvviso(R.LblNoTimbratura);
+            Assert.Same(pagina, a.Visibile);
 
             LeggiTag("SRV003");
             var vuota = await Ambiente.Attendi(() => a.Visibile is TimbratureQuasato t && t != pagina ? t : null);
@@ -218,30 +258,13 @@ namespace DipendenteAppCross.Tests
 
             Environment.SetEnvironmentVariable("DIPENDENTE_OFFLINE", "1");
             await a.Server.StopAsync();
-            LeggiTag("SRV001");
-            var pagina = await a.AttendiPagina<TimbratureQuasato>();
-            var odg = await OdgMostrati(a, pagina, 3);
+            var pagina = await ApriServizio(a, "SRV001", 3);
+            var odg = await OdgMostrati(pagina, 3);
             Assert.Equal(new[] { "O105", "O202", "O301" }, odg.Select(o => o.IdOrdineGiorno).OrderBy(x => x));
             var celle = pagina.FindByName<ListView>("lstODGTimbratureQuasato").TemplatedItems;
             var colori = celle.Select(c => ((Label)((StackLayout)((ViewCell)c).View).Children[0]).TextColor).ToList();
             Assert.Equal(Color.Green, colori[odg.FindIndex(o => o.IdOrdineGiorno == "O301")]);
             Assert.NotEqual(Color.Green, colori[odg.FindIndex(o => o.IdOrdineGiorno == "O105")]);
-        }
-        // Reads the tag on the menu and taps the work order in the service's list.
-        static async Task<TimbratureQuasato> ApriServizio(Ambiente a, string tag, int quanti)
-        {
-            var prima = a.Visibile;
-            LeggiTag(tag);
-            var pagina = await Ambiente.Attendi(() => a.Visibile is TimbratureQuasato t && t != prima ? t : null);
-            await OdgMostrati(a, pagina, quanti);
-            return pagina;
-        }
-
-        static async Task<T> Tocca<T>(Ambiente a, TimbratureQuasato pagina, string idOdg) where T : Page
-        {
-            var lista = pagina.FindByName<ListView>("lstODGTimbratureQuasato");
-            lista.NotifyRowTapped(lista.ItemsSource.Cast<OrdineDelGiorno>().ToList().FindIndex(o => o.IdOrdineGiorno == idOdg));
-            return await a.AttendiPagina<T>();
         }
 
         [Fact]
@@ -316,16 +339,18 @@ namespace DipendenteAppCross.Tests
             var attivita = a.Server.Store.OdgById("O301")["lstAttivita"].AsArray();
             Assert.Contains(attivita, x => J.S(x, "idTipoAttivita") == "TAT4" && J.S(x, "idDipendente") == "D3");
             var dinuovo = await ApriServizio(a, "SRV001", 1);
-            var odg = (await OdgMostrati(a, dinuovo, 1))[0];
+            var odg = (await OdgMostrati(dinuovo, 1))[0];
             Assert.Contains(odg.LstAttivita, x => x.Descrizione == "Pulizia vetri");
         }
 
         [Fact]
-        public async Task TerminaRegistraLUscitaConLeAttivitaSpuntateLExtraELaNota()
+        public async Task SenzaReteIniziaETerminaRegistranoLUscitaConAttivitaExtraENota()
         {
             await using var a = await CreaNeri("OPE2", "OPE3");
             var main = await ApriQuasato(a);
             await Ambiente.Attendi(() => UserPreferences.LoadOdgsQuasato());
+            await Ambiente.Attendi(() => UserPreferences.LoadTipoAttivita());
+            Environment.SetEnvironmentVariable("DIPENDENTE_OFFLINE", "1");
             var servizio = await ApriServizio(a, "SRV001", 3);
             Pulsante(await Tocca<DettaglioQuasato>(a, servizio, "O301"), R.BtnInizia).SendClicked();
             await a.AttendiAvviso(R.AlertODGAvviato);
@@ -354,6 +379,7 @@ namespace DipendenteAppCross.Tests
             var chiuso = await Tocca<DettaglioQuasato>(a, servizio, "O301");
             Assert.False(chiuso.FindByName<StackLayout>("stackInizia").IsVisible);
 
+            Environment.SetEnvironmentVariable("DIPENDENTE_OFFLINE", null);
             await TornaAllaHome(a, main);
             var odg = a.Server.Store.OdgById("O301");
             await Ambiente.Attendi(() => J.I(odg, "countTimbraturaUscita") == 1);
@@ -385,29 +411,12 @@ namespace DipendenteAppCross.Tests
             Assert.Equal("18:00", J.S(nuovo, "hhInizio"));
             Assert.Equal("20:30", J.S(nuovo, "hhFine"));
             Assert.Equal("Richiesta del cliente", J.S(nuovo, "nota"));
-            var odg = await OdgMostrati(a, await ApriServizio(a, "SRV001", 2), 2);
+            var odg = await OdgMostrati(await ApriServizio(a, "SRV001", 2), 2);
             Assert.Contains(odg, o => o.FlExtra && o.IdOrdineGiorno == J.S(nuovo, "idOrdineGiorno"));
         }
 
-        static async Task<RimandaODGQuasato> ApriNonGestiti(Ambiente a, int quanti)
-        {
-            var servizio = await ApriServizio(a, "SRV001", 1);
-            servizio.FindByName<Button>("btnODGNonGestiti").SendClicked();
-            var pagina = await a.AttendiPagina<RimandaODGQuasato>();
-            var lista = pagina.FindByName<ListView>("lstODGRimanda");
-            await Ambiente.Attendi(() => lista.TemplatedItems.Count == quanti);
-            return pagina;
-        }
-
-        static async Task<DettaglioRimandaOdgQuasato> ApriRimanda(Ambiente a, RimandaODGQuasato pagina, string idOdg)
-        {
-            var lista = pagina.FindByName<ListView>("lstODGRimanda");
-            lista.NotifyRowTapped(lista.ItemsSource.Cast<OrdineDelGiorno>().ToList().FindIndex(o => o.IdOrdineGiorno == idOdg));
-            return await a.AttendiPagina<DettaglioRimandaOdgQuasato>();
-        }
-
         [Fact]
-        public async Task RimandaUnOdgNonGestitoLoTogliedallaLista()
+        public async Task RimandaUnOdgNonGestitoLoToglieDallaLista()
         {
             await using var a = await CreaNeri();
             var main = await ApriQuasato(a);

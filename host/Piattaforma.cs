@@ -185,12 +185,21 @@ namespace DipendenteAppCross.Host
         {
             var server = UserPreferences.LoadVersioneApp()?.VersioneNumber;
             if (!PiuRecente(server, GetVersion())) return;
-            var page = Application.Current?.MainPage;
-            if (page == null) return;
-            Device.BeginInvokeOnMainThread(() => page.DisplayAlert(
-                Properties.Resources.TitleUpdate,
-                $"È disponibile la versione {server} dell'app (installata: {GetVersion()}). Aggiornare l'app dallo store.",
-                "OK"));
+            var app = Application.Current;
+            if (app == null) return;
+            // On the phone the check lands on the UI thread, after App has set the main page it is building
+            // (the first page starts the check); here it can come sooner, so it waits for that page (10 s at most).
+            var attese = 0;
+            Device.StartTimer(TimeSpan.FromMilliseconds(50), () =>
+            {
+                var page = app.MainPage;
+                if (page == null) return ++attese < 200;
+                Device.BeginInvokeOnMainThread(() => page.DisplayAlert(
+                    Properties.Resources.TitleUpdate,
+                    $"È disponibile la versione {server} dell'app (installata: {GetVersion()}). Aggiornare l'app dallo store.",
+                    "OK"));
+                return false;
+            });
         }
 
         /// <summary>True when <paramref name="server"/> is a later version than <paramref name="app"/>.</summary>

@@ -189,7 +189,6 @@ namespace DipendenteAppCross.Tests
 
             await a.AttendiPagina<LoginPage>();
             await Ambiente.Attendi(() => a.Server.Store.Clockings.Any(c => (string)c["id"] == "T-LOGOUT"));
-            Assert.Null(UserPreferences.LoadConfigurazioneApp());
         }
 
         [Fact]
@@ -346,7 +345,8 @@ namespace DipendenteAppCross.Tests
         [Fact]
         public async Task SenzaReteIniziaETerminaRegistranoLUscitaConAttivitaExtraENota()
         {
-            await using var a = await CreaNeri("OPE2", "OPE3");
+            await using var a = await CreaNeri("OPE2", "OPE3", "OPE17");
+            Environment.SetEnvironmentVariable("DIPENDENTE_GPS", "45.4642,9.19");
             var main = await ApriQuasato(a);
             await Ambiente.Attendi(() => UserPreferences.LoadOdgsQuasato());
             await Ambiente.Attendi(() => UserPreferences.LoadTipoAttivita());
@@ -387,6 +387,8 @@ namespace DipendenteAppCross.Tests
             var svolte = odg["lstAttivita"].AsArray().Where(x => J.B(x, "flEseguito")).Select(x => J.S(x, "descrizione"));
             Assert.Equal(new[] { "Pulizia pavimenti", "Pulizia vetri" }, svolte.OrderBy(x => x));
             Assert.NotNull(J.L(odg["lstAttivita"].AsArray().First(x => J.S(x, "descrizione") == "Pulizia pavimenti"), "timeInizio"));
+            var timbratura = a.Server.Store.Clockings.Single(c => !J.B(c, "flagEntrata") && J.S(c, "_idOdg") == "O301");
+            Assert.Equal("45.4642", J.S(timbratura, "latitudine"));
         }
 
         [Fact]

@@ -80,7 +80,7 @@ namespace DipendenteAppCross.DipendenteApp.ViewModels
                     if (dtSelected == selected)
                     {
                         LstDocumenti = lst;
-                        IsEmpty = lst == null || lst.Count == 0;
+                        IsEmpty = LstDocumenti == null || LstDocumenti.Count == 0;
                     }
                 }
                 catch (Exception ex)

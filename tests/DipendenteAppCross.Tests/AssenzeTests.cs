@@ -34,6 +34,7 @@ namespace DipendenteAppCross.Tests
             lista.SendCellAppearing(lista.TemplatedItems[9]);
             await Ambiente.Attendi(() => Righe(lista).Count == 12);
             Assert.Equal("000001", Righe(lista)[11].Numero);
+            await Ambiente.Attendi(() => !((ActivityIndicator)lista.Footer).IsRunning);
             lista.SendCellAppearing(lista.TemplatedItems[11]);
             Assert.False(((ActivityIndicator)lista.Footer).IsRunning);           // il server non ha altre pagine
 

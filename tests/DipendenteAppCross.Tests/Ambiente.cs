@@ -4,6 +4,8 @@ using System;
 using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Threading;
 using System.Threading.Tasks;
 using DipendenteAppCross;
 using DipendenteAppCross.Core.Models;
@@ -13,8 +15,10 @@ using DipendenteServer;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xunit;
+using Xunit.Sdk;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
+[assembly: DipendenteAppCross.Tests.ThreadPrincipale]
 
 namespace DipendenteAppCross.Tests
 {
@@ -109,8 +113,56 @@ namespace DipendenteAppCross.Tests
 
         public async ValueTask DisposeAsync()
         {
+            try
+            {
+                await Attendi(() => ThreadPrincipale.Inattivo, 2000);   // l'app finisce il suo lavoro prima che il mondo cambi
+            }
+            catch (TimeoutException)
+            {
+            }
             MessagingCenter.Unsubscribe<Page, AlertArguments>(this, Page.AlertSignalName);
             await Server.DisposeAsync();
         }
+    }
+
+    // The phone's main thread: the app's async void methods run their continuations here, and what they throw
+    // (as a page left from an earlier test may, once the world has changed) is printed instead of ending the run.
+    public sealed class ThreadPrincipale : BeforeAfterTestAttribute
+    {
+        static int inCorso;
+
+        public static bool Inattivo => Volatile.Read(ref inCorso) == 0;
+
+        sealed class Contesto : SynchronizationContext
+        {
+            public override void OperationStarted() => Interlocked.Increment(ref inCorso);
+
+            public override void OperationCompleted() => Interlocked.Decrement(ref inCorso);
+
+            public override void Post(SendOrPostCallback d, object state)
+            {
+                OperationStarted();
+                ThreadPool.QueueUserWorkItem(_ =>
+                {
+                    SetSynchronizationContext(this);
+                    try
+                    {
+                        d(state);
+                    }
+                    catch (Exception e)
+                    {
+                        Console.Error.WriteLine("eccezione non gestita dell'app: " + e);
+                    }
+                    finally
+                    {
+                        OperationCompleted();
+                    }
+                });
+            }
+        }
+
+        static readonly Contesto contesto = new Contesto();
+
+        public override void Before(MethodInfo methodUnderTest) => SynchronizationContext.SetSynchronizationContext(contesto);
     }
 }

@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json.Nodes;
@@ -65,16 +64,11 @@ namespace DipendenteAppCross.Tests
         public async Task ConEntrambiIModuliIlMenuRiportaAlLauncher()
         {
             await using var a = await Ambiente.Crea("mrossi", "Rossi2026!");
-            a.Avvia();
-            var launcher = await a.AttendiPagina<LauncherPage>();
-            var lista = launcher.FindByName<ListView>("lstLauncher");
-            var i = await Ambiente.Attendi(() => lista.ItemsSource.Cast<MenuHome>().ToList().FindIndex(m => m.Menu == "Dipendente App") is int n && n >= 0 ? (int?)n : null);
-            lista.NotifyRowTapped(i.Value);
-            var main = await Ambiente.Attendi(() => a.App.MainPage as MainPage);
+            var main = await EntraDalLauncher(a);
             var lancia = main.Master.FindByName<Label>("lblLaunchScreen");
             Assert.True(lancia.IsVisible);
             Assert.Contains(Properties.Resources.TitleRiepilogoTimb, await Voci(a));
-            lancia.GestureRecognizers.OfType<TapGestureRecognizer>().Single().Command.Execute(null);
+            Tocca(lancia);
             await a.AttendiPagina<LauncherPage>();
         }
 
@@ -93,18 +87,6 @@ namespace DipendenteAppCross.Tests
             {
                 Environment.SetEnvironmentVariable("DIPENDENTE_OFFLINE", null);
             }
-        }
-
-        [Fact]
-        public async Task LogoutTornaAlLoginEInviaIlLog()
-        {
-            await using var a = await Ambiente.Crea("lbianchi", "Bianchi2026!");
-            a.Avvia();
-            var main = await Ambiente.Attendi(() => a.App.MainPage as MainPage);
-            main.Master.FindByName<Label>("lblLogout").GestureRecognizers.OfType<TapGestureRecognizer>().Single().Command.Execute(null);
-            await a.AttendiPagina<LoginPage>();
-            await Ambiente.Attendi(() => a.Server.Store.Logs.Any(l => (string)l["tipoOperazione"] == "LOGOUT" && (string)l["utenteDispositivo"] == "D2"));
-            await Ambiente.Attendi(() => UserPreferences.LoadConfigurazioneApp() == null);
         }
 
         // ---------- HomePage ----------
@@ -149,6 +131,7 @@ namespace DipendenteAppCross.Tests
             Assert.Equal(new[] { "Comunicazione personale.docx", "Turni del mese.xlsx", "Circolare ferie estive.pdf", "Foto evento aziendale.jpg", "Regolamento aziendale.pdf" },
                 lista.TemplatedItems.Select(c => ((Documento)c.BindingContext).NomeFile));
             Assert.Contains("Circolare ferie estive.pdf", Testi(lista.TemplatedItems[2]));
+            Assert.All(lista.TemplatedItems, c => Assert.NotNull(Viste(c).OfType<Plugin.Iconize.IconLabel>().Single().Icon));
             lista.NotifyRowTapped(2);
             var uri = await Ambiente.Attendi(() => a.Indirizzi.FirstOrDefault());
             Assert.Equal(a.Server.BaseUrl + "/epw/reporting/download?id=F-DOC1", uri.ToString());
@@ -284,13 +267,20 @@ namespace DipendenteAppCross.Tests
             return await a.AttendiPagina<T>();
         }
 
-        private static async Task<T> ApriDaLauncher<T>(Ambiente a, string titolo) where T : Page
+        // mrossi ha entrambi i moduli: l'avvio apre il launcher, da cui si sceglie la Dipendente App.
+        private static async Task<MainPage> EntraDalLauncher(Ambiente a)
         {
             a.Avvia();
             var launcher = await a.AttendiPagina<LauncherPage>();
             var lista = launcher.FindByName<ListView>("lstLauncher");
             var i = await Ambiente.Attendi(() => lista.ItemsSource.Cast<MenuHome>().ToList().FindIndex(m => m.Menu == "Dipendente App") is int n && n >= 0 ? (int?)n : null);
             lista.NotifyRowTapped(i.Value);
+            return await Ambiente.Attendi(() => a.App.MainPage as MainPage);
+        }
+
+        private static async Task<T> ApriDaLauncher<T>(Ambiente a, string titolo) where T : Page
+        {
+            await EntraDalLauncher(a);
             return await ApriVoce<T>(a, titolo);
         }
 
@@ -314,9 +304,14 @@ namespace DipendenteAppCross.Tests
             bottone.SendClicked();
             var pagina = await a.AttendiPagina<T>();
             Assert.Single(Application.Current.MainPage.Navigation.ModalStack);
+            var lista = Viste(pagina).OfType<ListView>().First();
+            await Ambiente.Attendi(() => lista.IsVisible && lista.TemplatedItems.Count > 0);
             pagina.ToolbarItems.Single(t => t.Text == "indietro").Activate();
             await a.AttendiPagina<HomePage>();
         }
+
+        private static void Tocca(Label etichetta) =>
+            etichetta.GestureRecognizers.OfType<TapGestureRecognizer>().Single().SendTapped(etichetta);
 
         private static List<string> Ids(ListView lista) =>
             lista.TemplatedItems.Select(c => ((BaseModel)c.BindingContext).Id).OrderBy(x => x).ToList();

@@ -56,7 +56,7 @@ namespace DipendenteAppCross.DipendenteApp.Models
                 estensione = "";
                 if (TipoFile == null)
                 {
-                    estensione = "fa-file";
+                    estensione = "fas-file";
                   
                 }
                 else
@@ -74,7 +74,7 @@ namespace DipendenteAppCross.DipendenteApp.Models
                     }
                     else if (TipoFile.Contains(".png") || TipoFile.Contains(".jpg"))
                     {
-                        estensione = "fas-file-imag";
+                        estensione = "fas-file-image";
                         ColorDocumento = Color.DarkOrange;
                     }
                     else if (TipoFile.Contains(".doc"))
@@ -84,7 +84,7 @@ namespace DipendenteAppCross.DipendenteApp.Models
                     }
                     else if (TipoFile.Contains(".txt"))
                     {
-                        estensione = "fas-file-text";
+                        estensione = "fas-file-alt";
                         ColorDocumento = Color.Gray;
                     }
                     else if (TipoFile.Contains(".zip"))

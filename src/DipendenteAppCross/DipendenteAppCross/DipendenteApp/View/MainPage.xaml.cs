@@ -22,19 +22,12 @@ namespace DipendenteAppCross.DipendenteApp.View
 
         private async void SetConfiguratione()
         {
-            try
-            {
-                string idDipendente = UserPreferences.LoadUserSelected();
-                await new RestService(false).ConfigurationSettings(idDipendente);
-                List<TimbraturaDipendente> LstTimbrature = DbHelper.SelectTimbrature();
-                List<LogExeptionApp> LstExeptions = DbHelper.SelectLogExeptions();
-                await new RestService(false).SaveTimbratureDipendente(LstTimbrature);
-                await new RestService(false).SaveLogExeption(LstExeptions);
-            }
-            catch (System.Exception ex)
-            {
-                System.Diagnostics.Debug.WriteLine(ex);
-            }
+            string idDipendente = UserPreferences.LoadUserSelected();
+            await new RestService(false).ConfigurationSettings(idDipendente);
+            List<TimbraturaDipendente> LstTimbrature = DbHelper.SelectTimbrature();
+            List<LogExeptionApp> LstExeptions = DbHelper.SelectLogExeptions();
+            await new RestService(false).SaveTimbratureDipendente(LstTimbrature);
+            await new RestService(false).SaveLogExeption(LstExeptions);
         }
     }
 }

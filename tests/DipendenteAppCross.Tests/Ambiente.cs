@@ -111,15 +111,21 @@ namespace DipendenteAppCross.Tests
         public Task<AlertArguments> AttendiAvviso(string testo) =>
             Attendi(() => Avvisi.FirstOrDefault(x => (x.Message ?? "").Contains(testo) || (x.Title ?? "").Contains(testo)));
 
-        public async ValueTask DisposeAsync()
+        // Waits (2 s at most) until the app has no continuation pending, as a user who waits for the page to settle.
+        public static async Task Assesta()
         {
             try
             {
-                await Attendi(() => ThreadPrincipale.Inattivo, 2000);   // l'app finisce il suo lavoro prima che il mondo cambi
+                await Attendi(() => ThreadPrincipale.Inattivo, 2000);
             }
             catch (TimeoutException)
             {
             }
+        }
+
+        public async ValueTask DisposeAsync()
+        {
+            await Assesta();   // l'app finisce il suo lavoro prima che il mondo cambi
             MessagingCenter.Unsubscribe<Page, AlertArguments>(this, Page.AlertSignalName);
             await Server.DisposeAsync();
         }

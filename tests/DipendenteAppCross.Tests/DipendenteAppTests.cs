@@ -58,6 +58,8 @@ namespace DipendenteAppCross.Tests
             Assert.DoesNotContain(Properties.Resources.TitleDocAmministrativi, voci);
             Assert.Contains(Properties.Resources.TitleRiepilogoTimb, voci);
             Assert.Contains(Properties.Resources.TitleAnagrafica, voci);
+            var home = await a.AttendiPagina<HomePage>();
+            Assert.Equal(Properties.Resources.TitleBacheca, Assert.Single(Viste(home).OfType<Button>(), b => b.IsVisible).Text);
         }
 
         [Fact]
@@ -97,7 +99,7 @@ namespace DipendenteAppCross.Tests
             await using var a = await Ambiente.Crea("lbianchi", "Bianchi2026!");
             a.Avvia();
             var home = await a.AttendiPagina<HomePage>();
-            var bottoni = Viste(home).OfType<Button>().ToList();
+            var bottoni = Viste(home).OfType<Button>().Where(b => b.IsVisible).ToList();
             Assert.Equal(4, bottoni.Count);
             await ApreModaleETorna<Bacheca>(a, bottoni[0]);
             await ApreModaleETorna<DocumentiPersonali>(a, bottoni[1]);

@@ -320,9 +320,8 @@ namespace DipendenteAppCross.Tests
         [Fact]
         public async Task AttivitaExtraDalDettaglioVieneSalvataSullOdgDelServer()
         {
-            await using var a = await CreaNeri();
+            await using var a = await CreaNeri(s => ((JsonObject)s.Store.Emp("D3")["_flags"])["OPE11"] = false);
             await ApriQuasato(a);
-            await Ambiente.Attendi(() => UserPreferences.LoadTipoAttivita());
             var servizio = await ApriServizio(a, "SRV001", 1);
             var dettaglio = await Tocca<DettaglioQuasato>(a, servizio, "O301");
 

@@ -6,6 +6,7 @@ using DipendenteAppCross.Core.Models;
 using DipendenteAppCross.Core.Utility;
 using DipendenteAppCross.Core.View;
 using DipendenteAppCross.Quasato.Models;
+using DipendenteAppCross.Quasato.ViewModels;
 using Plugin.Geolocator;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -110,11 +111,11 @@ namespace DipendenteAppCross.Quasato.View
 
         async void BtnAttivitaExtra_Clicked(object sender, EventArgs e)
         {
-            //copia del servizio e del nodo dell'odg con i tipi di attivita in cache
+            //copia del servizio e del nodo dell'odg con i tipi di attivita
             AttivitaOdgMobile AttivitaCopia = new AttivitaOdgMobile();
             AttivitaCopia.IdServizio = Odg.IdServizio;
             AttivitaCopia.IdNodoAssociato = Odg.IdNodoAssociato;
-            AttivitaCopia.LstTipoAttivita = UserPreferences.LoadTipoAttivita();
+            AttivitaCopia.LstTipoAttivita = await AttivitaMobileViewModel.LoadTipoAttivita();
             await Navigation.PushAsync(new AddAttivitaExtra(AttivitaCopia));
         }
     }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
+using System.Threading.Tasks;
 using System.Windows.Input;
 using DipendenteAppCross.Core.Models;
 using DipendenteAppCross.Core.Services;
@@ -95,17 +96,7 @@ namespace DipendenteAppCross.Quasato.ViewModels
                     }
                     LstAttivita = Odg != null ? Odg.LstAttivita : null;
 
-                    //tipi di attivita: dalla cache, altrimenti dal server
-                    List<TipoAttivitaMobile> tipi = UserPreferences.LoadTipoAttivita();
-                    if (!GeneralUtil.IsFilledList(tipi) && CrossConnectivity.Current.IsConnected)
-                    {
-                        tipi = await service.FindAllAttivita();
-                        if (GeneralUtil.IsFilledList(tipi))
-                        {
-                            UserPreferences.SaveTipoAttivita(tipi);
-                        }
-                    }
-                    LstTipoAttivita = tipi;
+                    LstTipoAttivita = await LoadTipoAttivita();
                 }
                 catch (Exception excep)
                 {
@@ -116,6 +107,21 @@ namespace DipendenteAppCross.Quasato.ViewModels
                     IsLoading = false;
                 }
             });
+        }
+
+        //tipi di attivita: dalla cache, altrimenti dal server
+        public static async Task<List<TipoAttivitaMobile>> LoadTipoAttivita()
+        {
+            List<TipoAttivitaMobile> tipi = UserPreferences.LoadTipoAttivita();
+            if (!GeneralUtil.IsFilledList(tipi) && CrossConnectivity.Current.IsConnected)
+            {
+                tipi = await new RestService(false).FindAllAttivita();
+                if (GeneralUtil.IsFilledList(tipi))
+                {
+                    UserPreferences.SaveTipoAttivita(tipi);
+                }
+            }
+            return tipi;
         }
     }
 }

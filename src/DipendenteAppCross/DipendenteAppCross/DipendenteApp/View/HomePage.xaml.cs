@@ -1,4 +1,5 @@
 using System;
+using DipendenteAppCross.Core.Models;
 using DipendenteAppCross.Core.View;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -11,6 +12,32 @@ namespace DipendenteAppCross.DipendenteApp.View
         public HomePage()
         {
             InitializeComponent();
+        }
+
+        protected override void OnAppearing()
+        {
+            //pulsanti mostrati come le voci del menu (MasterPage.SetAbilitazioni)
+            WrapperConfigurazioneApp Settings = UserPreferences.LoadSettings();
+            if (Settings != null && Settings.LstFunzioni != null)
+            {
+                foreach (AbilitaFunzione abilita in Settings.LstFunzioni)
+                {
+                    if (abilita.TipoAbilitazione.Codice.Equals(Core.CacheConstants.OPE5))
+                    {
+                        btnGestioneAssenze.IsVisible = abilita.FlAbilitato;
+                    }
+                    if (abilita.TipoAbilitazione.Codice.Equals(Core.CacheConstants.OPE6))
+                    {
+                        btnCambioTurno.IsVisible = abilita.FlAbilitato;
+                    }
+                    if (abilita.TipoAbilitazione.Codice.Equals(Core.CacheConstants.HR15))
+                    {
+                        btnDocumentiPersonali.IsVisible = abilita.FlAbilitato;
+                    }
+                }
+            }
+
+            base.OnAppearing();
         }
 
         private async void Bacheca_Clicked(object sender, EventArgs e)

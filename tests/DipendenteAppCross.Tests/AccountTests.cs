@@ -190,11 +190,13 @@ namespace DipendenteAppCross.Tests
             UserPreferences.SaveUltimoProdottoUsato(CacheConstants.DIPAPP);
             a.Avvia();
             var main = await Ambiente.Attendi(() => a.App.MainPage as MainPage);
-            await Ambiente.Assesta();   // la verifica delle credenziali all'avvio ricarica le impostazioni di D1
+            await Ambiente.Attendi(() => ThreadPrincipale.Inattivo);   // la verifica delle credenziali all'avvio ricarica le impostazioni di D1
+            UserPreferences.SaveSettings(null);   // la pagina scarica di nuovo quelle del soggetto attivo: si attendono prima del cambio
             var lista = main.Master.FindByName<ListView>("listView");
             var i = await Ambiente.Attendi(() => lista.ItemsSource.Cast<MasterPageItem>().ToList().FindIndex(v => v.Title == Properties.Resources.TitleImpostazioni) is int n && n >= 0 ? (int?)n : null);
             lista.NotifyRowTapped(i.Value);
             var pagina = await a.AttendiPagina<Impostazioni>();
+            await Ambiente.Attendi(() => UserPreferences.LoadSettings());
             Assert.Equal(Piattaforma.VersioneApp, pagina.FindByName<Label>("LblVersionApp").Text);
             Assert.Equal(Piattaforma.BuildApp, pagina.FindByName<Label>("LblVersionCode").Text);
             var picker = pagina.FindByName<Picker>("SoggettoAssociatoPicker");
@@ -218,7 +220,7 @@ namespace DipendenteAppCross.Tests
             Assert.True(CrossFirebasePushNotification.Device.IsRegistered);
             a.Avvia();
             var main = await Ambiente.Attendi(() => a.App.MainPage as MasterDetailPage);
-            await Ambiente.Assesta();   // la verifica delle credenziali all'avvio salverebbe di nuovo la configurazione
+            await Ambiente.Attendi(() => ThreadPrincipale.Inattivo);   // la verifica delle credenziali all'avvio salverebbe di nuovo la configurazione
             main.Master.FindByName<Label>("lblLogout").GestureRecognizers.OfType<TapGestureRecognizer>().Single().Command.Execute(null);
             await a.AttendiPagina<LoginPage>();
             await Ambiente.Attendi(() => a.App.Properties.Count == 0);

@@ -136,8 +136,10 @@ namespace DipendenteAppCross.Tests
     public sealed class ThreadPrincipale : BeforeAfterTestAttribute
     {
         static int inCorso;
+        [ThreadStatic] static bool inCallback;
 
-        public static bool Inattivo => Volatile.Read(ref inCorso) == 0;
+        // No continuation pending and no async void of the app running, the caller's own callback aside.
+        public static bool Inattivo => Volatile.Read(ref inCorso) == (inCallback ? 1 : 0);
 
         sealed class Contesto : SynchronizationContext
         {
@@ -151,6 +153,7 @@ namespace DipendenteAppCross.Tests
                 ThreadPool.QueueUserWorkItem(_ =>
                 {
                     SetSynchronizationContext(this);
+                    inCallback = true;
                     try
                     {
                         d(state);
@@ -161,6 +164,7 @@ namespace DipendenteAppCross.Tests
                     }
                     finally
                     {
+                        inCallback = false;
                         OperationCompleted();
                     }
                 });

@@ -5,6 +5,7 @@ using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using DipendenteAppCross.Core.Interface;
 using DipendenteAppCross.Core.Models;
+using DipendenteAppCross.Core.Services;
 using DipendenteAppCross.Core.Utility;
 using DipendenteAppCross.Core.View;
 using DipendenteAppCross.DipendenteApp.Models;
@@ -152,6 +153,7 @@ namespace DipendenteAppCross.Tests
             var sconosciuta = Assert.Single(await Ambiente.Attendi(() => DbHelper.SelectTimbrature() is { Count: > 0 } l ? l : null));
 
             pagina = await ApriVoce<TimbratureOffline>(a);
+            await Ambiente.Attendi(() => !SynchronitationService.getInstance().isSynchronizing);   // l'invio in corso finisce, il prossimo porta la nuova
             pagina.FindByName<Button>("btnEntra").SendClicked();
             await a.AttendiPagina<HomePage>();
             var confermata = await Caricata(a, t => (string)t["numServizio"] == null);

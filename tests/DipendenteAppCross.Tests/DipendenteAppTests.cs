@@ -8,6 +8,7 @@ using DipendenteAppCross.Core.Utility;
 using DipendenteAppCross.Core.View;
 using DipendenteAppCross.DipendenteApp.Models;
 using DipendenteAppCross.DipendenteApp.View;
+using DipendenteAppCross.DipendenteApp.ViewModels;
 using Xamarin.Forms;
 using Xunit;
 using XView = Xamarin.Forms.View;
@@ -115,7 +116,7 @@ namespace DipendenteAppCross.Tests
             await using var a = await Ambiente.Crea("lbianchi", "Bianchi2026!");
             a.Avvia();
             var pagina = await ApriVoce<Anagrafica>(a, Properties.Resources.TitleAnagrafica);
-            await Ambiente.Attendi(() => Testi(pagina).Contains("Laura Bianchi"));
+            await Ambiente.Attendi(() => !((DipendenteViewModel)pagina.BindingContext).IsLoading && Testi(pagina).Contains("Laura Bianchi"));   // tutte le etichette aggiornate
             var testi = Testi(pagina);
             Assert.Contains("25/07/1990", testi);
             Assert.Contains("Bergamo", testi);

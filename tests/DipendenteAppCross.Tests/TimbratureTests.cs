@@ -51,6 +51,7 @@ namespace DipendenteAppCross.Tests
             Assert.Equal(dispositivo, (string)entrata["codiceImei"]);
 
             pagina = await ApriVoce<Timbrature>(a);
+            await Ambiente.Attendi(() => !SynchronitationService.getInstance().isSynchronizing);   // il server ha l'entrata, l'app ne attende ancora la risposta
             pagina.FindByName<Button>("btnEsci").SendClicked();
             await a.AttendiAvviso(R.LblExit);
             var uscita = await Caricata(a, t => !(bool)t["flagEntrata"]);

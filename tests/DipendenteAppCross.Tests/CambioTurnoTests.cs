@@ -6,6 +6,7 @@ using DipendenteAppCross.Core.Models;
 using DipendenteAppCross.Core.View;
 using DipendenteAppCross.DipendenteApp.Models;
 using DipendenteAppCross.DipendenteApp.View;
+using DipendenteAppCross.DipendenteApp.ViewModels;
 using DipendenteServer;
 using Xamarin.Forms;
 using Xunit;
@@ -129,6 +130,7 @@ namespace DipendenteAppCross.Tests
             var attesaOperativo = await ApriRichiesta(a, lista, "000019");   // CT4: attende l'operativo, non D1
             Assert.False(attesaOperativo.FindByName<StackLayout>("stackRisposta").IsVisible);
             await attesaOperativo.Navigation.PopAsync();
+            await Ambiente.Attendi(() => !((WrapperRichiestaCambioTurnoModel)elenco.BindingContext).IsLoading);   // l'elenco ricaricato al ritorno non arriva dopo il rifiuto
             var dettaglio = await ApriRichiesta(a, lista, "000021");        // CT6: attende D1 come sostituto
             var risposta = dettaglio.FindByName<StackLayout>("stackRisposta");
             Assert.True(risposta.IsVisible);

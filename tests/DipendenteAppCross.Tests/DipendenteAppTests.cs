@@ -181,8 +181,7 @@ namespace DipendenteAppCross.Tests
             var pagina = await ApriVoce<DocumentiPersonali>(a, Properties.Resources.TitleDocAmministrativi);
             var vuoto = Viste(pagina).OfType<Label>().Single(l => l.Text == Properties.Resources.LblNoBustePaga);
             var lista = pagina.FindByName<ListView>("lstBustePaga");
-            await Ambiente.Attendi(() => lista.TemplatedItems.Count > 0);
-            Assert.False(vuoto.IsVisible);
+            await Ambiente.Attendi(() => lista.TemplatedItems.Count > 0 && !vuoto.IsVisible);   // elenco e messaggio si aggiornano uno dopo l'altro
             pagina.FindByName<Picker>("yearPicker").SelectedIndex = 10;
             await Ambiente.Attendi(() => vuoto.IsVisible && lista.TemplatedItems.Count == 0);
         }

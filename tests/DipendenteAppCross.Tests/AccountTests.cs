@@ -175,6 +175,7 @@ namespace DipendenteAppCross.Tests
 
             await ScegliDalLauncher(a, "Dipendente App");
             await Ambiente.Attendi(() => a.App.MainPage as MainPage);
+            await Ambiente.Attendi(() => ThreadPrincipale.Inattivo);   // un salvataggio delle proprietà ancora in corso non scrive dopo la chiusura
             a.App.SendSleep();
             a.Avvia();
             var main = Assert.IsType<MainPage>(a.App.MainPage);

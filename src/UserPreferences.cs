@@ -171,7 +171,11 @@ namespace DipendenteAppCross
             string token = null;
             if (Application.Current.Properties.ContainsKey(KEYCACHE_PUSH))
             {
-                token = Application.Current.Properties[KEYCACHE_PUSH] as string;
+                var objFound = Application.Current.Properties[KEYCACHE_PUSH] as string;
+                if (!String.IsNullOrEmpty(objFound))
+                {
+                    token = JsonHelper.FromJson<string>(objFound);
+                }
             }
             return token;
         }

@@ -139,7 +139,6 @@ static class Api
             if (S(b, "user") != S(user, "username") || S(b, "password") != S(user, "_password"))
                 return Results.Json(new { message = "Bad credentials" }, statusCode: 401);
             var u = Pub(user);
-            if (u["lstSoggetti"] is JsonArray { Count: 0 }) u["lstSoggetti"] = null;
             return Json(u);
         });
         // E07: feature flags of an employee.
@@ -337,11 +336,10 @@ static class Api
         api.MapGet("/documenti/findDocumentiByIdDipendente", (HttpContext c) => List(Page(db.Documents
             .Where(d => (S(d, "idDipendente") == null || S(d, "idDipendente") == Q(c, "idDipendente")) && B(d, "flVisibile") && !(L(d, "dataCancellazione") <= NowMs()))
             .OrderByDescending(d => L(d, "dtPubblicazione")), QL(c, "pageNumber"), QL(c, "numElementForPage"))));
-        // E33: pay slips, CUD, TFR with dataEfficacia in [dataMin, dataMax]; dataMax 0 (what the app sends) -> dataMin's year.
+        // E33: pay slips, CUD, TFR with dataEfficacia in [dataMin, dataMax].
         api.MapGet("/documenti/findBustePaga", (HttpContext c) =>
         {
             long min = QL(c, "dataMin") ?? 0, max = QL(c, "dataMax") ?? 0;
-            if (max < min) max = Ms(new DateTime(Epoch.AddMilliseconds(min).Year, 12, 31));
             return List(Page(db.PaySlips.Where(d => S(d, "idDipendente") == Q(c, "idDipendente") && B(d, "flPubblicato") && InDays(d, "dataEfficacia", min, max))
                 .OrderByDescending(d => L(d, "dataEfficacia")), QL(c, "pageNumber"), QL(c, "numElementForPage")));
         });

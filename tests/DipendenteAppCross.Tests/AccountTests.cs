@@ -149,6 +149,15 @@ namespace DipendenteAppCross.Tests
         }
 
         [Fact]
+        public async Task AvvioConUtenteSenzaSoggettiAssociatiAggiornaLUtenteSalvato()
+        {
+            await using var a = await Ambiente.Crea("lbianchi", "Bianchi2026!");
+            a.Server.Store.User("lbianchi")["lstSoggetti"] = new System.Text.Json.Nodes.JsonArray();
+            a.Avvia();
+            await Ambiente.Attendi(() => UserPreferences.LoadUserInformation().LstSoggetti.Count == 0);
+        }
+
+        [Fact]
         public async Task AvvioConCredenzialiNonPiuValideTornaAlLoginColMessaggio()
         {
             await using var a = await Ambiente.Crea("lbianchi", "Bianchi2026!");

@@ -92,6 +92,9 @@ namespace DipendenteAppCross.Tests
             pagina.FindByName<DatePicker>("dtFinePicker").Date = Oggi.AddDays(4);
             pagina.FindByName<Entry>("entryDescrizioneOdg").Text = "portierato";
             Assert.Equal(new[] { "O201" }, await Cerca(pagina));
+            a.Server.Store.OdgById("O202")["descrizione"] = "Portierato & reception";
+            pagina.FindByName<Entry>("entryDescrizioneOdg").Text = "portierato & reception";
+            Assert.Equal(new[] { "O202" }, await Cerca(pagina));
         }
 
         [Fact]

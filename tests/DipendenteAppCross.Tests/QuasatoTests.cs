@@ -403,7 +403,7 @@ namespace DipendenteAppCross.Tests
             Assert.Contains(R.LblTipoRichODGExtra, Discendenti(extra).OfType<Label>().Select(l => l.Text));
             extra.FindByName<TimePicker>("timeInizio").Time = new TimeSpan(18, 0, 0);
             extra.FindByName<TimePicker>("timeFine").Time = new TimeSpan(20, 30, 0);
-            extra.FindByName<Entry>("note").Text = "Richiesta del cliente";
+            extra.FindByName<Entry>("note").Text = "Richiesta del cliente {sala B} & uffici #2";
             extra.FindByName<Button>("saveOdgExtra").SendClicked();
             await a.AttendiAvviso("Ordine del giorno extra inserito correttamente");
             await a.AttendiPagina<TimbratureQuasato>();
@@ -411,7 +411,7 @@ namespace DipendenteAppCross.Tests
             var nuovo = a.Server.Store.Odg.Single(o => J.B(o, "flExtra"));
             Assert.Equal("18:00", J.S(nuovo, "hhInizio"));
             Assert.Equal("20:30", J.S(nuovo, "hhFine"));
-            Assert.Equal("Richiesta del cliente", J.S(nuovo, "nota"));
+            Assert.Equal("Richiesta del cliente {sala B} & uffici #2", J.S(nuovo, "nota"));
             var odg = await OdgMostrati(await ApriServizio(a, "SRV001", 2), 2);
             Assert.Contains(odg, o => o.FlExtra && o.IdOrdineGiorno == J.S(nuovo, "idOrdineGiorno"));
         }

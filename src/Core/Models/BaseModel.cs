@@ -24,7 +24,7 @@ namespace DipendenteAppCross.Core.Models
 
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return String.IsNullOrEmpty(Id) ? base.GetHashCode() : Id.GetHashCode();
         }
     }
 }

@@ -305,7 +305,7 @@ namespace DipendenteAppCross.Core.Services
 						UserInfo.UtenteDispositivo = utente.Id;
 						UserPreferences.SaveConfigurazioneApp(UserInfo);
                         bool flNessunSoggettoAttivo = true;
-                        if(utente.LstSoggetti != null)
+                        if(GeneralUtil.IsFilledList(utente.LstSoggetti))
                         {
                             foreach(SoggettoAssociato soggetto in utente.LstSoggetti)
                             {
@@ -390,7 +390,12 @@ namespace DipendenteAppCross.Core.Services
                 }
                 else if(response == null)
                 {
+                    loginModel.IsLoading = false;
                     await Xamarin.Forms.Application.Current.MainPage.DisplayAlert(Properties.Resources.AlertTitleAttenzione, Properties.Resources.AlertLoadDipKO, "OK");
+                }
+                else
+                {
+                    loginModel.IsLoading = false;
                 }
             }       
             return null;
@@ -421,7 +426,7 @@ namespace DipendenteAppCross.Core.Services
 			ConfigurazioneApp UserInfo = UserPreferences.LoadConfigurazioneApp();
             List<DocumentoPersonale> lstDocumenti = null;
             var DtMin = (long)(dtInizio - MillisecondEpochConverter.EPOCH).TotalMilliseconds;
-            var DtMax = (long)(new DateTime().Millisecond);
+            var DtMax = (long)(new DateTime(dtInizio.Year, 12, 31, 23, 59, 59) - MillisecondEpochConverter.EPOCH).TotalMilliseconds;
             var uri = new Uri(string.Format(UserInfo.EndPoint + $"documenti/findBustePaga?idDipendente={ IdDipendente}&dataMin={DtMin}&dataMax={DtMax}&pageNumber={0}&numElementForPage={0}"));
             var response = await connectAsync(uri, null, "SYNC");
             if (response != null && response.IsSuccessStatusCode)
@@ -846,7 +851,7 @@ namespace DipendenteAppCross.Core.Services
         public async Task<GeneralResult> SaveOdgExtra(string NumeroServizio, string HhInizio, string HhFine, string Nota, string IdDipendente)
         {
 			ConfigurazioneApp UserInfo = UserPreferences.LoadConfigurazioneApp();
-            var uri = new Uri(string.Format(UserInfo.EndPoint + $"odgs/saveOdgExtra?numeroServizio={NumeroServizio}&hhInizio={HhInizio}&hhFine={HhFine}&nota={Nota}&idDipendente={IdDipendente}"));
+            var uri = new Uri(string.Format(UserInfo.EndPoint + $"odgs/saveOdgExtra?numeroServizio={NumeroServizio}&hhInizio={HhInizio}&hhFine={HhFine}&nota={WebUtility.UrlEncode(Nota)}&idDipendente={IdDipendente}"));
             var response = await client.GetAsync(uri);
             if (response != null && response.IsSuccessStatusCode)
             {
@@ -867,7 +872,7 @@ namespace DipendenteAppCross.Core.Services
             List<OrdineDelGiorno> lstOdg = null;
             var DtMin = (long)(DataInizio - MillisecondEpochConverter.EPOCH).TotalMilliseconds;
             var DtMax = (long)(DataFine - MillisecondEpochConverter.EPOCH).TotalMilliseconds;
-            var uri = new Uri(string.Format(UserInfo.EndPoint + $"odgs/findOdgRicerca?dataMin={DtMin}&dataMax={DtMax}&descrizione={Descrizione}&flEscludiAnnullati={flEscludiAnnullati}&flCaricaOdgByDtPaghe={flCaricaOdgByDtPaghe}&sortingField={SortingField}"));
+            var uri = new Uri(string.Format(UserInfo.EndPoint + $"odgs/findOdgRicerca?dataMin={DtMin}&dataMax={DtMax}&descrizione={WebUtility.UrlEncode(Descrizione)}&flEscludiAnnullati={flEscludiAnnullati}&flCaricaOdgByDtPaghe={flCaricaOdgByDtPaghe}&sortingField={SortingField}"));
             var response = await connectAsync(uri, null, "SYNC");
             if (response != null && response.IsSuccessStatusCode)
             {
@@ -1004,7 +1009,7 @@ namespace DipendenteAppCross.Core.Services
             }
             catch (Exception e)
             {
-                GeneralUtil.GetLogExeption("nessun dato in cache", e.ToString());
+                DbHelper.InsertLogExeption(GeneralUtil.GetLogExeption("nessun dato in cache", e.ToString()));
                 SynchronitationService.getInstance().isSynchronizing = false;
             }
             return LstID;
@@ -1256,7 +1261,7 @@ namespace DipendenteAppCross.Core.Services
 						UserInfo.UtenteDispositivo = utente.Id;
 						UserPreferences.SaveConfigurazioneApp(UserInfo);
                         bool flNessunSoggettoAttivo = true;
-                        if (utente.LstSoggetti != null)
+                        if (GeneralUtil.IsFilledList(utente.LstSoggetti))
                         {
                             foreach (SoggettoAssociato soggetto in utente.LstSoggetti)
                             {

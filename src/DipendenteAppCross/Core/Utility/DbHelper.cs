@@ -46,7 +46,7 @@ namespace DipendenteAppCross.Core.Utility
             {
                 foreach (var ID in LstId)
                 {
-                    connection.QueryAsync<TimbraturaDipendente>("DELETE FROM TimbraturaDipendente where id = ?", ID);
+                    connection.QueryAsync<TimbraturaDipendente>("DELETE FROM TimbraturaDipendente where id = ?", ID).Wait();
                 }
             }
         }
@@ -113,7 +113,7 @@ namespace DipendenteAppCross.Core.Utility
             {
                 foreach (var ID in LstId)
                 {
-                    connection.QueryAsync<TimbraturaDipendente>("DELETE FROM LogApp where id = ?", ID);
+                    connection.QueryAsync<TimbraturaDipendente>("DELETE FROM LogApp where id = ?", ID).Wait();
                 }
             }
         }
@@ -141,7 +141,7 @@ namespace DipendenteAppCross.Core.Utility
             var connection = DependencyService.Get<ISQLiteDb>().GetConnection();
 
             if (connection != null)
-                connection.CreateTableAsync<OrdineDelGiorno>();
+                connection.CreateTableAsync<OrdineDelGiorno>().Wait();
         }
 
         public static bool InsertLogExeption(LogExeptionApp log)
@@ -173,7 +173,7 @@ namespace DipendenteAppCross.Core.Utility
             {
                 foreach (var ID in LstId)
                 {
-                    connection.QueryAsync<TimbraturaDipendente>("DELETE FROM LogExeptionApp where id = ?", ID);
+                    connection.QueryAsync<TimbraturaDipendente>("DELETE FROM LogExeptionApp where id = ?", ID).Wait();
                 }
             }
         }
@@ -206,7 +206,7 @@ namespace DipendenteAppCross.Core.Utility
             {
                 try
                 {
-                    connection.InsertAsync(NewOdgExtra);
+                    connection.InsertAsync(NewOdgExtra).Wait();
                     Inserita = true;
                 }
                 catch (Exception)
@@ -222,7 +222,8 @@ namespace DipendenteAppCross.Core.Utility
         {
             var connection = DependencyService.Get<ISQLiteDb>().GetConnection();
 
-            connection.QueryAsync<OrdineDelGiorno>("DELETE FROM OrdineDelGiorno");
+            if (connection != null)
+                connection.QueryAsync<OrdineDelGiorno>("DELETE FROM OrdineDelGiorno");
         }
 
         public static List<OrdineDelGiorno> SelectOdgExtra()

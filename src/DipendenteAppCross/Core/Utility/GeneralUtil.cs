@@ -17,7 +17,7 @@ namespace DipendenteAppCross.Core.Utility
             
             const string chars = "ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz0123456789";
             var tempDate = System.DateTime.Now.ToLocalTime();
-            var random = new Random();
+            var random = new Random(Guid.NewGuid().GetHashCode());
             var strRandom = new string(Enumerable.Repeat(chars, 12)
                 .Select(s => s[random.Next(s.Length)]).ToArray());
             var strTempDate = (string)null;
@@ -129,7 +129,7 @@ namespace DipendenteAppCross.Core.Utility
                     // Get the Language Code
                     var languageCodeLength = payload[0] & 63;
 
-                    text = System.Text.Encoding.UTF8.GetString(payload, languageCodeLength + 1, payload.Length - languageCodeLength - 1);
+                    text = (textEncoding == "UTF-8" ? System.Text.Encoding.UTF8 : System.Text.Encoding.BigEndianUnicode).GetString(payload, languageCodeLength + 1, payload.Length - languageCodeLength - 1);
                 }
 
             }

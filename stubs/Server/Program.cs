@@ -367,12 +367,12 @@ static class Api
                 ?? (db.PaySlips.FirstOrDefault(d => S(d, "idCedolino") == id) is { } p ? $"{S(p, "id")}.pdf" : null);
             return name == null ? Results.NotFound() : Results.File(Encoding.UTF8.GetBytes($"Documento {name} (server stand-in)\n"), "application/octet-stream", name);
         });
-        // E37: deadlines of a type (the app sends its TFR label instead of a code: matched on "TFR").
+        // E37: deadlines of a type.
         api.MapGet("/scadenze/findScadenze", (HttpContext c) =>
         {
             var t = Q(c, "tipoScadenza") ?? "";
-            var l = db.Deadlines.Where(d => S(d, "idDipendente") == Q(c, "idDipendente") && (string.Equals(S(d, "tipoScadenza"), t, StringComparison.OrdinalIgnoreCase)
-                || (S(d, "tipoScadenza") == "TFR" && t.Contains("TFR", StringComparison.OrdinalIgnoreCase)))).OrderBy(d => L(d, "dtScadenza")).Select(Pub).ToList();
+            var l = db.Deadlines.Where(d => S(d, "idDipendente") == Q(c, "idDipendente") && string.Equals(S(d, "tipoScadenza"), t, StringComparison.OrdinalIgnoreCase))
+                .OrderBy(d => L(d, "dtScadenza")).Select(Pub).ToList();
             l.ForEach(d => d["flPreavviso"] = L(d, "dtPreavviso") <= NowMs());
             return Json(new JsonArray(l.ToArray()));
         });

@@ -31,6 +31,12 @@ namespace DipendenteAppCross.Tests
             Assert.Equal(Color.Green, Viste(lista.TemplatedItems[0]).OfType<Label>().First().TextColor);
             Assert.DoesNotContain("10:00:00", Testi(lista.TemplatedItems[1]));   // RA11 Ferie: niente ore
 
+            var ra1 = a.Server.Store.Absences.Single(r => J.S(r, "id") == "RA1");
+            ra1["codiceTipoRichiesta"] = "uno";   // la pagina seguente non si legge
+            lista.SendCellAppearing(lista.TemplatedItems[9]);
+            await a.AttendiAvviso("Si è verificato un problema");
+            await Ambiente.Attendi(() => !((ActivityIndicator)lista.Footer).IsRunning);
+            ra1["codiceTipoRichiesta"] = 1;
             lista.SendCellAppearing(lista.TemplatedItems[9]);
             await Ambiente.Attendi(() => Righe(lista).Count == 12);
             Assert.Equal("000001", Righe(lista)[11].Numero);

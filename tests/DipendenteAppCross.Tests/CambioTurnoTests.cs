@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using DipendenteAppCross.Core.Models;
 using DipendenteAppCross.Core.View;
@@ -20,6 +21,8 @@ namespace DipendenteAppCross.Tests
         public async Task ElencoMostraLeRichiesteConStatoEAggiornaAlPull()
         {
             await using var a = await Ambiente.Crea("lbianchi", "Bianchi2026!");
+            var ct4 = a.Server.Store.ShiftChanges.Single(r => J.S(r, "id") == "CT4");   // passi inviati dal più recente
+            ct4["steps"] = new JsonArray(ct4["steps"].AsArray().Select((p, i) => { var c = p.DeepClone(); c["dataInserimento"] = J.NowMs() - 60000 * (9 - i); return c; }).Reverse().ToArray());
             a.Avvia();
             var pagina = await ApriCambioTurno(a);
             var lista = pagina.FindByName<ListView>("lstCambio");

@@ -9,6 +9,8 @@ using DipendenteAppCross.Core.View;
 using DipendenteAppCross.DipendenteApp.Models;
 using DipendenteAppCross.DipendenteApp.View;
 using DipendenteAppCross.DipendenteApp.ViewModels;
+using DipendenteAppCross.Host;
+using NdefLibrary.Ndef;
 using Xamarin.Forms;
 using Xunit;
 using XView = Xamarin.Forms.View;
@@ -73,6 +75,13 @@ namespace DipendenteAppCross.Tests
             Assert.Contains(Properties.Resources.TitleRiepilogoTimb, await Voci(a));
             Tocca(lancia);
             await a.AttendiPagina<LauncherPage>();
+
+            await EntraDalLauncher(a, false);   // un nuovo menu: il tag lo gestisce solo lui
+            await a.AttendiPagina<HomePage>();
+            Piattaforma.Nfc.ReadTag(new NdefMessage { new NdefTextRecord { LanguageCode = "it", Text = "SRV999" } });
+            await a.AttendiAvviso("Codice servizio inesistente");
+            await Ambiente.Assesta();
+            Assert.Single(a.Avvisi, x => x.Message == "Codice servizio inesistente");
         }
 
         [Fact]
@@ -171,6 +180,11 @@ namespace DipendenteAppCross.Tests
             var uri = await Ambiente.Attendi(() => a.Indirizzi.FirstOrDefault());
             Assert.Equal(a.Server.BaseUrl + "/epw/reporting/download?id=F-" + primo.Id, uri.ToString());
             Assert.NotNull(a.Server.Store.PaySlips.Single(d => (string)d["id"] == primo.Id)["dataLettura"]);
+
+            UserPreferences.DeleteConfigurazioneApp();   // configurazione persa, come dopo un 401
+            lista.NotifyRowTapped(0);
+            await Ambiente.Attendi(() => lista.SelectedItem == null);
+            Assert.Single(a.Indirizzi);
         }
 
         [Fact]
@@ -200,6 +214,13 @@ namespace DipendenteAppCross.Tests
             Assert.All(scadenze, s => Assert.Equal("fas-heartbeat", s.Icon));
             Assert.All(scadenze, s => Assert.Equal(Color.FromHex("#67586E"), s.ColorMenu));
             Assert.Contains(scadenze[0].DtScadenza.Value.ToString("dd/MM/yyyy"), Testi(lista.TemplatedItems[0]));
+
+            await dettaglio.Navigation.PopAsync();
+            var tfr = await ApriCategoria(a, pagina, Properties.Resources.LblTfr);
+            Assert.Equal(Properties.Resources.LblTfr, tfr.Title);
+            var listaTfr = tfr.FindByName<ListView>("lstScadenze");
+            await Ambiente.Attendi(() => listaTfr.TemplatedItems.Count == 1);
+            Assert.Equal("SC9", ((NotificaScadenza)listaTfr.TemplatedItems[0].BindingContext).Id);
         }
 
         [Fact]
@@ -270,9 +291,12 @@ namespace DipendenteAppCross.Tests
         }
 
         // mrossi ha entrambi i moduli: l'avvio apre il launcher, da cui si sceglie la Dipendente App.
-        private static async Task<MainPage> EntraDalLauncher(Ambiente a)
+        private static async Task<MainPage> EntraDalLauncher(Ambiente a, bool avvia = true)
         {
-            a.Avvia();
+            if (avvia)
+            {
+                a.Avvia();
+            }
             var launcher = await a.AttendiPagina<LauncherPage>();
             var lista = launcher.FindByName<ListView>("lstLauncher");
             var i = await Ambiente.Attendi(() => lista.ItemsSource.Cast<MenuHome>().ToList().FindIndex(m => m.Menu == "Dipendente App") is int n && n >= 0 ? (int?)n : null);

@@ -35,8 +35,6 @@ namespace DipendenteAppCross.DipendenteApp.View
 			if (Device.RuntimePlatform == Device.Android)
 			{
 				device = DependencyService.Get<INfcForms>();
-
-				device.NewTag += HandleNewTag;
 			}
 
 			User user = UserPreferences.LoadUserInformation();
@@ -133,7 +131,7 @@ namespace DipendenteAppCross.DipendenteApp.View
 
 					int languageCodeLength = payload[0] & 0x3F;
 
-					testo = System.Text.Encoding.UTF8.GetString(payload, languageCodeLength + 1, payload.Length - languageCodeLength - 1);
+					testo = (textEncoding == "UTF-8" ? System.Text.Encoding.UTF8 : System.Text.Encoding.BigEndianUnicode).GetString(payload, languageCodeLength + 1, payload.Length - languageCodeLength - 1);
 				}
 			}
 
@@ -239,7 +237,18 @@ namespace DipendenteAppCross.DipendenteApp.View
 		{
 			SetAbilitazioni();
 
+			if (device != null)
+				device.NewTag += HandleNewTag;
+
 			base.OnAppearing();
+		}
+
+		protected override void OnDisappearing()
+		{
+			if (device != null)
+				device.NewTag -= HandleNewTag;
+
+			base.OnDisappearing();
 		}
 
 		private void OnLauncherScreen()

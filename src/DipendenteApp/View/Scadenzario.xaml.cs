@@ -141,8 +141,8 @@ namespace DipendenteAppCross.View
 
                 if (menuScadenza.Menu.Equals(Properties.Resources.LblTfr))
                 {
-                    TipoScadenza = Properties.Resources.LblTfr;
-                    Title = "Tfr";
+                    TipoScadenza = "TFR";
+                    Title = Properties.Resources.LblTfr;
                     ColorMenu = menuScadenza.ColorMenu;
                     Icon = menuScadenza.Icon;
                 }

@@ -59,9 +59,8 @@ namespace DipendenteAppCross.DipendenteApp.Models
             {
                 if (CodiceCondizione < 0)
                 {
-                    Steps.OrderByDescending(Step => Step.DataInserimento).ToList();
-                    var lastStep = Steps[(Steps.Count - 1)];
-                    switch (lastStep.CodiceTipoStepRichiesta)
+                    var lastStep = Steps?.OrderBy(Step => Step.DataInserimento).LastOrDefault();
+                    switch (lastStep?.CodiceTipoStepRichiesta)
                     {
                         // CREAZIONE_CAMBIO_TURNO
                         case 20:

@@ -129,16 +129,18 @@ namespace DipendenteAppCross.DipendenteApp.View
                 }
            
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                ;
+                ErrorHelper.ManageError(ex);
             }
         }
         private async void SaveCambio_Clicked(object sender, EventArgs e)
         {
             if (viewModel.LstODG != null)
             {
-                foreach (OrdineDelGiorno item in viewModel.LstODG)
+                ReqDettaglio = new HashSet<RichiestaCambioTurnoDett>();
+
+                foreach (OrdineDelGiorno item in OdgSelected)
                 {
                     RichiestaCambioTurnoDett req = new RichiestaCambioTurnoDett();
 

@@ -64,7 +64,8 @@ namespace DipendenteAppCross.DipendenteApp.View
                     var result = await restService.FindDocumentoByIdPubblicazione(doc.Id, doc.TipoDocAmm);
                     if (result != null) Url += result.Id;
                 }
-                Device.OpenUri(new Uri(Url));
+                if (!string.IsNullOrEmpty(Url))
+                    Device.OpenUri(new Uri(Url));
             }
 
             ((ListView)sender).SelectedItem = null;

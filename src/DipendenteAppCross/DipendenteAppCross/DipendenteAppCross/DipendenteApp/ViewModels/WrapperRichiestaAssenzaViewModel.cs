@@ -188,6 +188,7 @@ namespace DipendenteAppCross.DipendenteApp.ViewModels
             finally
             {
                 IsLoading = false;
+                IsLoadingIncrementally = false;
             }
         }
 

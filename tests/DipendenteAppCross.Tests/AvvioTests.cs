@@ -1,4 +1,5 @@
 using System.Threading.Tasks;
+using DipendenteAppCross.Core;
 using DipendenteAppCross.Core.View;
 using DipendenteAppCross.DipendenteApp.View;
 using Xamarin.Forms;
@@ -27,6 +28,22 @@ namespace DipendenteAppCross.Tests
             a.Avvia();
             Assert.IsType<MainPage>(a.App.MainPage);
             await a.AttendiPagina<HomePage>();
+        }
+
+        // Activated, but with no settings, or with a last product the app does not know: the start opens the login.
+        [Fact]
+        public async Task DispositivoAttivatoSenzaImpostazioniOConProdottoSconosciutoApreIlLogin()
+        {
+            await using var a = await Ambiente.Crea("lbianchi", "Bianchi2026!");
+            UserPreferences.SaveSettings(null);
+            a.Avvia();
+            await a.AttendiPagina<LoginPage>();
+            await Ambiente.Attendi(() => UserPreferences.LoadSettings());   // la verifica delle credenziali all'avvio le riscarica
+            await Ambiente.Attendi(() => ThreadPrincipale.Inattivo);
+            UserPreferences.SaveUltimoProdottoUsato(CacheConstants.CLEANAPP);
+            a.App.SendSleep();
+            a.Avvia();
+            await a.AttendiPagina<LoginPage>();
         }
     }
 }

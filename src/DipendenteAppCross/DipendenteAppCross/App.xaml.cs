@@ -113,6 +113,10 @@ namespace DipendenteAppCross
               
                      
                 }
+                if (MainPage == null)
+                {
+                    MainPage = new NavigationPage(new LoginPage());
+                }
 
             }
             Iconize.With(new MaterialModule())

@@ -88,10 +88,9 @@ namespace DipendenteAppCross.Host
                 catch (JsonException) { richiesta = null; }
             }
 
-            OrdiniDelGiorno pagina = null;
+            OrdiniDelGiorno pagina = new OrdiniDelGiorno(true, richiesta);
             Device.BeginInvokeOnMainThread(() =>
             {
-                pagina = new OrdiniDelGiorno(true, richiesta);
                 Application.Current.MainPage.Navigation.PushModalAsync(pagina);
             });
             return pagina;

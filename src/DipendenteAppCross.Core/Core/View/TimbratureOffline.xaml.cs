@@ -59,10 +59,10 @@ namespace DipendenteAppCross.Core.View
 
                                 var position = await locator.GetPositionAsync(TimeSpan.FromSeconds(3), null, true);
                                 if (position == null)
-                                    return;
+                                    await DisplayAlert(Properties.Resources.AlertTitleAttenzione, Properties.Resources.AlertErrorAcquisizioneGps, "OK");
 
-                                Timbratura.Latitudine = position.Latitude.ToString().Replace(',', '.');
-                                Timbratura.Longitudine = position.Longitude.ToString().Replace(',', '.');
+                                Timbratura.Latitudine = position?.Latitude.ToString().Replace(',', '.');
+                                Timbratura.Longitudine = position?.Longitude.ToString().Replace(',', '.');
                             }catch(Exception ex)
                             {
                                 await DisplayAlert(Properties.Resources.AlertTitleAttenzione, Properties.Resources.AlertErrorAcquisizioneGps, "OK");
@@ -131,10 +131,10 @@ namespace DipendenteAppCross.Core.View
 
                                 var position = await locator.GetPositionAsync(TimeSpan.FromSeconds(3), null, true);
                                 if (position == null)
-                                    return;
+                                    await DisplayAlert(Properties.Resources.AlertTitleAttenzione, Properties.Resources.AlertErrorAcquisizioneGps, "OK");
 
-                                Timbratura.Latitudine = position.Latitude.ToString().Replace(',', '.');
-                                Timbratura.Longitudine = position.Longitude.ToString().Replace(',', '.');
+                                Timbratura.Latitudine = position?.Latitude.ToString().Replace(',', '.');
+                                Timbratura.Longitudine = position?.Longitude.ToString().Replace(',', '.');
                             }
                             catch (Exception ex)
                             {

@@ -108,10 +108,10 @@ namespace DipendenteAppCross.View
                                 var position = await locator.GetPositionAsync(TimeSpan.FromSeconds(3), null, true);
                                 if(position == null)
                                 {
-                                    return;
+                                    await DisplayAlert(DipendenteAppCross.Properties.Resources.AlertTitleAttenzione, DipendenteAppCross.Properties.Resources.AlertErrorAcquisizioneGps, "OK");
                                 }
-                                Timbratura.Latitudine = position.Latitude.ToString().Replace(',', '.');
-                                Timbratura.Longitudine = position.Longitude.ToString().Replace(',', '.');
+                                Timbratura.Latitudine = position?.Latitude.ToString().Replace(',', '.');
+                                Timbratura.Longitudine = position?.Longitude.ToString().Replace(',', '.');
                             }
                             catch (Exception ex)
                             {
@@ -179,10 +179,10 @@ namespace DipendenteAppCross.View
                                 var position = await locator.GetPositionAsync(TimeSpan.FromSeconds(3), null, true);
                                 if (position == null)
                                 {
-                                    return;
+                                    await DisplayAlert(DipendenteAppCross.Properties.Resources.AlertTitleAttenzione, DipendenteAppCross.Properties.Resources.AlertErrorAcquisizioneGps, "OK");
                                 }
-                                Timbratura.Latitudine = position.Latitude.ToString().Replace(',', '.');
-                                Timbratura.Longitudine = position.Longitude.ToString().Replace(',', '.');
+                                Timbratura.Latitudine = position?.Latitude.ToString().Replace(',', '.');
+                                Timbratura.Longitudine = position?.Longitude.ToString().Replace(',', '.');
                             }
                             catch (Exception ex)
                             {

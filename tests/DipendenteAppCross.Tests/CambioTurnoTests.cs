@@ -94,6 +94,31 @@ namespace DipendenteAppCross.Tests
             Assert.Equal("NERI ANNA", Righe(righe)[0].Sostituto.Alias);
         }
 
+        // The first send finds no server; the second, to another colleague, carries only the odg chosen now.
+        [Fact]
+        public async Task RichiestaRiprovataConAltroCollegaDopoServerNonRaggiungibileInviaSoloGliOdgScelti()
+        {
+            await using var a = await Ambiente.Crea("mrossi", "Rossi2026!");
+            a.Avvia();
+            var picker = await ScegliSostituto(a);
+            var colleghi = picker.FindByName<Picker>("DipendentePicker");
+            var lista = picker.FindByName<ListView>("multipleSelection");
+            colleghi.SelectedIndex = colleghi.ItemsSource.Cast<Dipendente>().ToList().FindIndex(d => d.Id == "D3");
+            await Ambiente.Attendi(() => Odg(lista).Count == 1 && Odg(lista)[0].IdOrdineGiorno == "O303");
+            ((SwitchCell)lista.TemplatedItems[0]).On = true;
+            await a.Server.StopAsync();
+            picker.FindByName<Button>("procedi").SendClicked();
+            await a.AttendiAvviso(Properties.Resources.AlertServerNonRagg);
+            await using var server = await ServerStandIn.StartAsync(new[] { "--urls", a.Server.BaseUrl });
+            colleghi.SelectedIndex = colleghi.ItemsSource.Cast<Dipendente>().ToList().FindIndex(d => d.Id == "D6");
+            await Ambiente.Attendi(() => Odg(lista).Count == 1 && Odg(lista)[0].IdOrdineGiorno == "O605");
+            ((SwitchCell)lista.TemplatedItems[0]).On = true;
+            picker.FindByName<Button>("procedi").SendClicked();
+            await a.AttendiAvviso("Richiesta n. 000022 inserita correttamente");
+            var salvata = server.Store.ShiftChanges.Single(r => J.S(r, "numero") == "000022");
+            Assert.Equal(new[] { "O107", "O605" }, salvata["dettagli"].AsArray().Select(d => J.S(d, "_idOdg")).OrderBy(x => x));
+        }
+
         [Fact]
         public async Task DettaglioAccettaLaRichiestaELElencoMostraLoScambio()
         {

@@ -18,6 +18,7 @@ namespace DipendenteAppCross.Core.View
         public DipendenteAppCross.DipendenteApp.Models.Dipendente Richiedente;
         public DipendenteAppCross.DipendenteApp.Models.Dipendente Sostituto;
         private HashSet<RichiestaCambioTurnoDett> ReqDettaglio;
+        private HashSet<RichiestaCambioTurnoDett> ReqDettaglioRichiedente;
         private DateTime DtODG;
         public DipendentiPicker(List<DipendenteAppCross.DipendenteApp.Models.Dipendente> lstDipendenti, DipendenteAppCross.DipendenteApp.Models.Dipendente Richiedente, HashSet<RichiestaCambioTurnoDett> ReqDettaglio, HashSet<OrdineDelGiorno> OdgSelectedRichiedente, DateTime DtSelected)
         {
@@ -35,6 +36,7 @@ namespace DipendenteAppCross.Core.View
             DipendentePicker.ItemsSource = res;
             this.Richiedente = Richiedente;
             this.ReqDettaglio = ReqDettaglio;
+            ReqDettaglioRichiedente = ReqDettaglio;
             DtODG = DtSelected;
             LoginCommand = new Command(RichiestaExecute, RichiestaCanExecute);
             procedi.Command = LoginCommand;
@@ -146,6 +148,7 @@ namespace DipendenteAppCross.Core.View
 
         private async void RichiestaExecute(object obj)
         {
+            ReqDettaglio = ReqDettaglioRichiedente != null ? new HashSet<RichiestaCambioTurnoDett>(ReqDettaglioRichiedente) : null;
             if(OdgSelected != null)
             {
                 foreach(OrdineDelGiorno ordg in OdgSelected)

@@ -42,6 +42,10 @@ namespace DipendenteAppCross.Core.Models
         {
             get
             {
+                if (!colorEnable.IsDefault)
+                {
+                    return colorEnable;
+                }
                 Color Color = Color.FromHex("#6d5f79");
                 if (!FlAbilitato)
                 {

@@ -23,11 +23,28 @@ namespace DipendenteAppCross.Core.View
             if (Device.RuntimePlatform == Device.Android)
             {
                 device = DependencyService.Get<INfcForms>(DependencyFetchTarget.GlobalInstance);
-                device.NewTag += HandleNewTag;
             }
             ScaricaTimbratureOffline();
             ScaricaLogEccezioni();
             ScaricaEventiLog();
+        }
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            if (device != null)
+            {
+                device.NewTag += HandleNewTag;
+            }
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            if (device != null)
+            {
+                device.NewTag -= HandleNewTag;
+            }
         }
 
         protected async void ScaricaTimbratureOffline()

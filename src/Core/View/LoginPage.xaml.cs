@@ -32,9 +32,26 @@ namespace DipendenteAppCross.Core.View
             if (Device.RuntimePlatform == Device.Android)
             {
                 device = DependencyService.Get<INfcForms>();
-                device.NewTag += HandleNewTag;
             }
             
+        }
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            if (device != null)
+            {
+                device.NewTag += HandleNewTag;
+            }
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            if (device != null)
+            {
+                device.NewTag -= HandleNewTag;
+            }
         }
         private async void BtnRecuperoPassword_Clicked()
         {

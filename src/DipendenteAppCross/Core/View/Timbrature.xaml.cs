@@ -31,7 +31,6 @@ namespace DipendenteAppCross.View
             if (Device.RuntimePlatform == "Android")
             {
                 device = DependencyService.Get<INfcForms>();
-                device.NewTag += HandleNewTag;
 
             }
             viewModel.IdDipendente = UserPreferences.LoadUserSelected();        
@@ -48,6 +47,24 @@ namespace DipendenteAppCross.View
                 }
             }
 
+        }
+
+        protected override void OnAppearing()
+        {
+            base.OnAppearing();
+            if (device != null)
+            {
+                device.NewTag += HandleNewTag;
+            }
+        }
+
+        protected override void OnDisappearing()
+        {
+            base.OnDisappearing();
+            if (device != null)
+            {
+                device.NewTag -= HandleNewTag;
+            }
         }
 
         private void HandleNewTag(object sender, NfcFormsTag e)
@@ -74,10 +91,10 @@ namespace DipendenteAppCross.View
                 var record = message.ElementAt(0);
                 var ndefPayload = record.Payload;
 
-                var tagEncoding = (ndefPayload[0] & 0x80) == 0 ? "UTF-8" : "UTF-16";
+                var tagEncoding = (ndefPayload[0] & 0x80) == 0 ? "UTF-8" : "UTF-16BE";
                 int langCodeLen = ndefPayload[0] & 0x3f;
 
-                tagContent = System.Text.Encoding.UTF8.GetString(ndefPayload, langCodeLen + 1, ndefPayload.Length - langCodeLen - 1);
+                tagContent = System.Text.Encoding.GetEncoding(tagEncoding).GetString(ndefPayload, langCodeLen + 1, ndefPayload.Length - langCodeLen - 1);
 
             }
             return tagContent;

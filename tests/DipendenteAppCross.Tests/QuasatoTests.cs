@@ -9,6 +9,7 @@ using DipendenteAppCross.Core.Utility;
 using DipendenteAppCross.Core.View;
 using DipendenteAppCross.Host;
 using DipendenteAppCross.Quasato.View;
+using DipendenteAppCross.Quasato.ViewModels;
 using DipendenteServer;
 using NdefLibrary.Ndef;
 using Xamarin.Forms;
@@ -388,6 +389,35 @@ namespace DipendenteAppCross.Tests
             Assert.NotNull(J.L(odg["lstAttivita"].AsArray().First(x => J.S(x, "descrizione") == "Pulizia pavimenti"), "timeInizio"));
             var timbratura = a.Server.Store.Clockings.Single(c => !J.B(c, "flagEntrata") && J.S(c, "_idOdg") == "O301");
             Assert.Equal("45.4642", J.S(timbratura, "latitudine"));
+        }
+
+        [Fact]
+        public async Task TerminaCheNonSalvaLUscitaAvvisaELasciaRiprovare()
+        {
+            await using var a = await CreaNeri("OPE2");
+            await ApriQuasato(a);
+            await Ambiente.Attendi(() => UserPreferences.LoadOdgsQuasato());
+            var servizio = await ApriServizio(a, "SRV001", 3);
+            Pulsante(await Tocca<DettaglioQuasato>(a, servizio, "O301"), R.BtnInizia).SendClicked();
+            await a.AttendiAvviso(R.AlertODGAvviato);
+            await a.AttendiPagina<TimbratureQuasato>();
+            var uscita = await Tocca<DettaglioQuasatoEditabile>(a, servizio, "O301");
+            var modello = (AttivitaMobileViewModel)uscita.BindingContext;
+            await Ambiente.Attendi(() => !modello.IsLoading && modello.LstTipoAttivita != null);
+
+            var db = new SQLiteDb().GetConnection();
+            await db.ExecuteAsync("CREATE TRIGGER pieno BEFORE INSERT ON TimbraturaDipendente BEGIN SELECT RAISE(ABORT, 'disco pieno'); END");
+            uscita.FindByName<Button>("btFine").SendClicked();
+            await a.AttendiAvviso("Si è verificato un problema");
+            Assert.False(modello.IsLoading);
+            Assert.Same(uscita, a.Visibile);
+            Assert.DoesNotContain(DbHelper.SelectTimbrature(), t => !t.FlagEntrata);
+
+            await db.ExecuteAsync("DROP TRIGGER pieno");
+            uscita.FindByName<Button>("btFine").SendClicked();
+            await a.AttendiAvviso(R.LblExit);
+            await a.AttendiPagina<TimbratureQuasato>();
+            Assert.Contains(DbHelper.SelectTimbrature(), t => !t.FlagEntrata && t.IdOdgAssociato == "O301");
         }
 
         [Fact]

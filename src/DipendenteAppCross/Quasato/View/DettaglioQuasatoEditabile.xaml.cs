@@ -285,7 +285,15 @@ namespace DipendenteAppCross.Quasato.View
             Timbratura.CodLettoreBadge = serialDevice;
             Timbratura.CodiceImei = serialDevice;
             DbHelper.CreateTableTimbrature();
-            var flInserito = DbHelper.InsertTimbrature(Timbratura);
+            var flInserito = false;
+            try
+            {
+                flInserito = DbHelper.InsertTimbrature(Timbratura);
+            }
+            catch (Exception ex)
+            {
+                ErrorHelper.ManageError(ex);
+            }
             var resultCount = DbHelper.SelectTimbrature();
 
             if (flInserito)
@@ -312,6 +320,10 @@ namespace DipendenteAppCross.Quasato.View
                 viewAttivitaModel.IsLoading = false;
                 UserPreferences.DeleteListaAttivita();
                 Navigation.RemovePage(this);
+            }
+            else
+            {
+                viewAttivitaModel.IsLoading = false;
             }
         }
 

@@ -166,7 +166,7 @@ namespace DipendenteAppCross.Quasato.View
                     int languageCodeLength = payload[0] & 0x3F;
 
                     // now you can get the text from the payload
-                    text = Encoding.UTF8.GetString(payload, languageCodeLength + 1, payload.Length - languageCodeLength - 1);
+                    text = (textEncoding == "UTF-8" ? Encoding.UTF8 : Encoding.BigEndianUnicode).GetString(payload, languageCodeLength + 1, payload.Length - languageCodeLength - 1);
 
                 }
             }

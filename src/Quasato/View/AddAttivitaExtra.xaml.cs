@@ -53,7 +53,7 @@ namespace DipendenteAppCross.Quasato.View
                 Core.Models.GeneralResult result = await rs.SaveAttivitaExtra(AttivitaExtra);
                 if (result != null)
                 {
-                    await ShowAlert(Properties.Resources.AlertRichiestaCompletata, result.Message, "Ok", async () =>
+                    await ShowAlert(result.Message, Properties.Resources.AlertRichiestaCompletata, "Ok", async () =>
                     {
                         await Navigation.PopAsync();
                     });

@@ -116,8 +116,8 @@ namespace DipendenteAppCross.Quasato.View
                     GeneralResult result = new GeneralResult();
                     result.Message = "Attività extra salvata";
                     if (result != null)
-                        await ShowAlertAndRun(Properties.Resources.AlertRichiestaCompletata,
-                            result.Message, "Ok", () =>
+                        await ShowAlertAndRun(result.Message,
+                            Properties.Resources.AlertRichiestaCompletata, "Ok", () =>
                             {
                                 viewAttivitaModel.RefreshCommand.Execute(null);
                             });

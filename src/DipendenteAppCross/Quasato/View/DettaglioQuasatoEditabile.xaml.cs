@@ -187,6 +187,7 @@ namespace DipendenteAppCross.Quasato.View
             viewAttivitaModel.IsLoading = true;
             if (viewAttivitaModel.LstAttivita != null && viewAttivitaModel.LstAttivita.Count > 0)
             {
+                AttivitaSelected.Clear();
                 foreach (var item in viewAttivitaModel.LstAttivita)
                     if (item.IsAttSelected || item.FlEseguito)
                     {

@@ -53,6 +53,8 @@ namespace DipendenteAppCross.Quasato.Models
                 {
                     _flEseguito = value;
                     PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(FlEseguito)));
+                    PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(StatusAttivita)));
+                    PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(ColorAttivita)));
                 }
             }
         }

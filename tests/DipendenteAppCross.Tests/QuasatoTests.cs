@@ -392,21 +392,30 @@ namespace DipendenteAppCross.Tests
         }
 
         [Fact]
-        public async Task TerminaCheNonSalvaLUscitaAvvisaELasciaRiprovare()
+        public async Task IniziaETerminaCheNonSalvanoLaTimbraturaAvvisanoELascianoRiprovare()
         {
             await using var a = await CreaNeri("OPE2");
             await ApriQuasato(a);
             await Ambiente.Attendi(() => UserPreferences.LoadOdgsQuasato());
             var servizio = await ApriServizio(a, "SRV001", 3);
-            Pulsante(await Tocca<DettaglioQuasato>(a, servizio, "O301"), R.BtnInizia).SendClicked();
+            var entrata = await Tocca<DettaglioQuasato>(a, servizio, "O301");
+            var db = new SQLiteDb().GetConnection();
+            const string pieno = "CREATE TRIGGER pieno BEFORE INSERT ON TimbraturaDipendente BEGIN SELECT RAISE(ABORT, 'disco pieno'); END";
+            await db.ExecuteAsync(pieno);
+            Pulsante(entrata, R.BtnInizia).SendClicked();
+            await a.AttendiAvviso("Si è verificato un problema");
+            Assert.Same(entrata, a.Visibile);
+
+            await db.ExecuteAsync("DROP TRIGGER pieno");
+            Pulsante(entrata, R.BtnInizia).SendClicked();
             await a.AttendiAvviso(R.AlertODGAvviato);
             await a.AttendiPagina<TimbratureQuasato>();
             var uscita = await Tocca<DettaglioQuasatoEditabile>(a, servizio, "O301");
             var modello = (AttivitaMobileViewModel)uscita.BindingContext;
             await Ambiente.Attendi(() => !modello.IsLoading && modello.LstTipoAttivita != null);
 
-            var db = new SQLiteDb().GetConnection();
-            await db.ExecuteAsync("CREATE TRIGGER pieno BEFORE INSERT ON TimbraturaDipendente BEGIN SELECT RAISE(ABORT, 'disco pieno'); END");
+            a.Avvisi.Clear();
+            await db.ExecuteAsync(pieno);
             uscita.FindByName<Button>("btFine").SendClicked();
             await a.AttendiAvviso("Si è verificato un problema");
             Assert.False(modello.IsLoading);

@@ -79,7 +79,16 @@ namespace DipendenteAppCross.Quasato.View
             Timbratura.CodLettoreBadge = serialDevice;
             Timbratura.CodiceImei = serialDevice;
             DbHelper.CreateTableTimbrature();
-            var flInserito = DbHelper.InsertTimbrature(Timbratura);
+            var flInserito = false;
+            try
+            {
+                flInserito = DbHelper.InsertTimbrature(Timbratura);
+            }
+            catch (Exception ex)
+            {
+                ErrorHelper.ManageError(ex);
+                return;
+            }
 
             if (flInserito)
             {

@@ -418,7 +418,7 @@ namespace DipendenteAppCross.Tests
             await db.ExecuteAsync(pieno);
             uscita.FindByName<Button>("btFine").SendClicked();
             await a.AttendiAvviso("Si è verificato un problema");
-            Assert.False(modello.IsLoading);
+            await Ambiente.Attendi(() => !modello.IsLoading);
             Assert.Same(uscita, a.Visibile);
             Assert.DoesNotContain(DbHelper.SelectTimbrature(), t => !t.FlagEntrata);
 

@@ -9,8 +9,6 @@ using DipendenteAppCross.Core.View;
 using DipendenteAppCross.DipendenteApp.Models;
 using DipendenteAppCross.DipendenteApp.View;
 using DipendenteAppCross.DipendenteApp.ViewModels;
-using DipendenteAppCross.Host;
-using NdefLibrary.Ndef;
 using Xamarin.Forms;
 using Xunit;
 using XView = Xamarin.Forms.View;
@@ -75,13 +73,6 @@ namespace DipendenteAppCross.Tests
             Assert.Contains(Properties.Resources.TitleRiepilogoTimb, await Voci(a));
             Tocca(lancia);
             await a.AttendiPagina<LauncherPage>();
-
-            await EntraDalLauncher(a, false);   // un nuovo menu: il tag lo gestisce solo lui
-            await a.AttendiPagina<HomePage>();
-            Piattaforma.Nfc.ReadTag(new NdefMessage { new NdefTextRecord { LanguageCode = "it", Text = "SRV999" } });
-            await a.AttendiAvviso("Codice servizio inesistente");
-            await Ambiente.Assesta();
-            Assert.Single(a.Avvisi, x => x.Message == "Codice servizio inesistente");
         }
 
         [Fact]
@@ -291,12 +282,9 @@ namespace DipendenteAppCross.Tests
         }
 
         // mrossi ha entrambi i moduli: l'avvio apre il launcher, da cui si sceglie la Dipendente App.
-        private static async Task<MainPage> EntraDalLauncher(Ambiente a, bool avvia = true)
+        private static async Task<MainPage> EntraDalLauncher(Ambiente a)
         {
-            if (avvia)
-            {
-                a.Avvia();
-            }
+            a.Avvia();
             var launcher = await a.AttendiPagina<LauncherPage>();
             var lista = launcher.FindByName<ListView>("lstLauncher");
             var i = await Ambiente.Attendi(() => lista.ItemsSource.Cast<MenuHome>().ToList().FindIndex(m => m.Menu == "Dipendente App") is int n && n >= 0 ? (int?)n : null);

@@ -35,31 +35,13 @@ namespace DipendenteAppCross.Core.View
             }
             
         }
-
-        protected override void OnAppearing()
-        {
-            base.OnAppearing();
-            if (device != null)
-            {
-                device.NewTag += HandleNewTag;
-            }
-        }
-
-        protected override void OnDisappearing()
-        {
-            base.OnDisappearing();
-            if (device != null)
-            {
-                device.NewTag -= HandleNewTag;
-            }
-        }
         private async void BtnRecuperoPassword_Clicked()
         {
             var recPage = new RecoveryPage();
             await Navigation.PushAsync(recPage);
         }
 
-        private async void HandleNewTag(object sender, NfcFormsTag e)
+        protected override async void HandleNewTag(object sender, NfcFormsTag e)
         {
             try
             {

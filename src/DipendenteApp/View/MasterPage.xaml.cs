@@ -63,7 +63,7 @@ namespace DipendenteAppCross.DipendenteApp.View
 		}
 
 		// Leggo il tag, se presente utilizzo l'api per verificarne l'esistenza
-		private async void HandleNewTag(object sender, NfcFormsTag e)
+		protected override async void HandleNewTag(object sender, NfcFormsTag e)
 		{
 			try
 			{
@@ -237,18 +237,7 @@ namespace DipendenteAppCross.DipendenteApp.View
 		{
 			SetAbilitazioni();
 
-			if (device != null)
-				device.NewTag += HandleNewTag;
-
 			base.OnAppearing();
-		}
-
-		protected override void OnDisappearing()
-		{
-			if (device != null)
-				device.NewTag -= HandleNewTag;
-
-			base.OnDisappearing();
 		}
 
 		private void OnLauncherScreen()

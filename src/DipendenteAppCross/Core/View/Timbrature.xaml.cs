@@ -49,25 +49,7 @@ namespace DipendenteAppCross.View
 
         }
 
-        protected override void OnAppearing()
-        {
-            base.OnAppearing();
-            if (device != null)
-            {
-                device.NewTag += HandleNewTag;
-            }
-        }
-
-        protected override void OnDisappearing()
-        {
-            base.OnDisappearing();
-            if (device != null)
-            {
-                device.NewTag -= HandleNewTag;
-            }
-        }
-
-        private void HandleNewTag(object sender, NfcFormsTag e)
+        protected override void HandleNewTag(object sender, NfcFormsTag e)
         {
             Tagletto = readNDEFMEssage(e.NdefMessage);
 

@@ -2,7 +2,7 @@ using Newtonsoft.Json;
 using DipendenteAppCross.Core.Converters;
 namespace DipendenteAppCross.Core.Models
 {
-    public class AbilitaFunzione : SystemInformation3
+    public class AbilitaFunzione : SystemInformation
     {
         [JsonProperty("id")]
         public string Id;

@@ -3,7 +3,7 @@ using Newtonsoft.Json;
 using DipendenteAppCross.Core.Converters;
 namespace DipendenteAppCross.Core.Models
 {
-    public class SystemInformation3
+    public class SystemInformation
     {
         [JsonProperty("dataInserimento")]
         [JsonConverter(typeof(MillisecondEpochConverter))]

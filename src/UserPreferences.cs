@@ -166,7 +166,7 @@ namespace DipendenteAppCross
             return objSaved;
         }
         #region token push
-        public static String GetValueOrDefault()
+        public static String LoadTokenPush()
         {
             string token = null;
             if (Application.Current.Properties.ContainsKey(KEYCACHE_PUSH))
@@ -485,7 +485,7 @@ namespace DipendenteAppCross
         }
 
 
-        public static void DeleteDataInizio()
+        public static void DeleteDataInizioServizio()
         {
             Application.Current.Properties.Remove(KEYCACHE_DT_INIZIO_SERVIZIO);
             Application.Current.SavePropertiesAsync();

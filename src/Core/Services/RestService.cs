@@ -66,20 +66,20 @@ namespace DipendenteAppCross.Core.Services
             }
         }
 
-        private async Task<HttpResponseMessage> connectAsync(Uri uri, StringContent type, string tipoChiamata)
+        private async Task<HttpResponseMessage> connectAsync(Uri uri, StringContent contenuto, string tipoChiamata)
         {
             HttpResponseMessage response = null;
             try
             {
-                if (type != null)
+                if (contenuto != null)
                 {
                     switch (tipoChiamata)
                     {
                         case "POST":
-                            response = await client.PostAsync(uri, type);
+                            response = await client.PostAsync(uri, contenuto);
                             break;
                         case "PUT":
-                            response = await client.PutAsync(uri, type);
+                            response = await client.PutAsync(uri, contenuto);
                             break;
                     }
                 }
@@ -987,8 +987,8 @@ namespace DipendenteAppCross.Core.Services
                     var json = JsonHelper.ToJson(LstTimbrature);
                     Debug.WriteLine(json);
                     var uri = new Uri(UserInfo.EndPoint + $"operativo/timbrature/save-list");
-                    StringContent put = new StringContent(json, Encoding.UTF8, "application/json");
-                    var response = await connectAsync(uri, put, "POST");
+                    StringContent post = new StringContent(json, Encoding.UTF8, "application/json");
+                    var response = await connectAsync(uri, post, "POST");
                     if (response != null && response.IsSuccessStatusCode)
                     {
                         SynchronitationService.getInstance().isSynchronizing = false;
@@ -1097,8 +1097,8 @@ namespace DipendenteAppCross.Core.Services
                     var json = JsonHelper.ToJson(LstLog);
                     Debug.WriteLine(json);
                     var uri = new Uri(UserInfo.EndPoint + $"public/logs-exceptions");
-                    StringContent put = new StringContent(json, Encoding.UTF8, "application/json");
-                    var response = await connectAsync(uri, put, "POST");
+                    StringContent post = new StringContent(json, Encoding.UTF8, "application/json");
+                    var response = await connectAsync(uri, post, "POST");
                     if (response != null && response.IsSuccessStatusCode)
                     {
                         var content = await response.Content.ReadAsStringAsync();
@@ -1148,8 +1148,8 @@ namespace DipendenteAppCross.Core.Services
                     var json = JsonHelper.ToJson(LstLog);
                     Debug.WriteLine(json);
                     var uri = new Uri(UserInfo.EndPoint + $"public/logs");
-                    StringContent put = new StringContent(json, Encoding.UTF8, "application/json");
-                    var response = await connectAsync(uri, put, "POST");
+                    StringContent post = new StringContent(json, Encoding.UTF8, "application/json");
+                    var response = await connectAsync(uri, post, "POST");
                     if (response != null && response.IsSuccessStatusCode)
                     {
                         var content = await response.Content.ReadAsStringAsync();

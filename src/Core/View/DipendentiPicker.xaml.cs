@@ -38,8 +38,8 @@ namespace DipendenteAppCross.Core.View
             this.ReqDettaglio = ReqDettaglio;
             ReqDettaglioRichiedente = ReqDettaglio;
             DtODG = DtSelected;
-            LoginCommand = new Command(RichiestaExecute, RichiestaCanExecute);
-            procedi.Command = LoginCommand;
+            RichiestaCommand = new Command(RichiestaExecute, RichiestaCanExecute);
+            procedi.Command = RichiestaCommand;
             if(OdgSelectedRichiedente != null)
             {
                 foreach(OrdineDelGiorno odg in OdgSelectedRichiedente)
@@ -48,7 +48,7 @@ namespace DipendenteAppCross.Core.View
                 }
             }
         }
-       public ICommand LoginCommand{ get; set; }
+       public ICommand RichiestaCommand{ get; set; }
        private HashSet<OrdineDelGiorno> OdgSelected =new HashSet<OrdineDelGiorno>();
         public bool flCaricaOdgByDtPaghe = false;
         private void SetAbilitazioni()
@@ -110,7 +110,7 @@ namespace DipendenteAppCross.Core.View
             DipendenteAppCross.Core.Services.RestService restService = new DipendenteAppCross.Core.Services.RestService(false);
             List<OrdineDelGiorno> LstOdg = await restService.FindOdg(selectedItem.Id, DtODG.Date,DtODG.Date, null, true, flCaricaOdgByDtPaghe, null,true);
             OdgSelected.Clear();
-            (LoginCommand as Command).ChangeCanExecute();
+            (RichiestaCommand as Command).ChangeCanExecute();
             multipleSelection.IsVisible = true;
             viewModel.LstODG = new ObservableCollection<OrdineDelGiorno>(LstOdg ?? new List<OrdineDelGiorno>());
 
@@ -138,7 +138,7 @@ namespace DipendenteAppCross.Core.View
                     }
                 }
             }
-            (LoginCommand as Command).ChangeCanExecute();
+            (RichiestaCommand as Command).ChangeCanExecute();
         
         }
         private bool RichiestaCanExecute(object obj)

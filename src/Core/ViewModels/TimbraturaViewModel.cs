@@ -25,7 +25,7 @@ namespace DipendenteAppCross.Core.ViewModels
         public ICommand RefreshRimandaCommand { get; protected set; }
         public string IdDipendente { get; set; }
         public string NumeroServizio { get; set; }
-        public TimbratureQuasato sender { get; set; }
+        public TimbratureQuasato Pagina { get; set; }
 
         public bool IsLoading
         {
@@ -124,7 +124,7 @@ namespace DipendenteAppCross.Core.ViewModels
                     {
                         IsEmpty = false;
 
-                        if (temp != null && temp.Count == 1 && sender != null && !sender.FlAbilitaExtra)
+                        if (temp != null && temp.Count == 1 && Pagina != null && !Pagina.FlAbilitaExtra)
                         {
 
                             setDettaglioOdg(temp.ElementAt(0));
@@ -211,7 +211,7 @@ namespace DipendenteAppCross.Core.ViewModels
                                     odgAttivi = new List<OrdineDelGiorno>();
                                 }
 
-                                if (sender != null && sender.FlCambioTurnoAutomatico)
+                                if (Pagina != null && Pagina.FlCambioTurnoAutomatico)
                                 {
                                     odgAttivi.Add(item);
                                 }
@@ -338,14 +338,14 @@ namespace DipendenteAppCross.Core.ViewModels
         private void setAbilitazioni()
         {
             var settings = UserPreferences.LoadSettings();
-            if (sender != null && settings != null && settings.LstFunzioni != null && settings.LstFunzioni.Count > 0)
+            if (Pagina != null && settings != null && settings.LstFunzioni != null && settings.LstFunzioni.Count > 0)
             {
                 foreach (var row in settings.LstFunzioni)
                 {
                     if (row.TipoAbilitazione.Codice.Equals(CacheConstants.OPE1))
                     {
-                        sender.IsVisible = row.FlAbilitato;
-                        sender.FlAbilitaExtra = row.FlAbilitato;
+                        Pagina.IsVisible = row.FlAbilitato;
+                        Pagina.FlAbilitaExtra = row.FlAbilitato;
                     }
                 }
 
@@ -357,24 +357,24 @@ namespace DipendenteAppCross.Core.ViewModels
 
 
             SelectedItem = Odg;
-            if (Odg != null && sender != null)
+            if (Odg != null && Pagina != null)
             {
                 if (Odg.CountTimbraturaEntrata == 0)
                 {
                     var dettODG = new DettaglioQuasato(Odg, true);
-                    await sender.Navigation.PushAsync(dettODG);
+                    await Pagina.Navigation.PushAsync(dettODG);
                 }
                 //se rientro posso timbrare l'uscita
                 if (Odg.CountTimbraturaEntrata > 0 && Odg.CountTimbraturaUscita == 0)
                 {
                     var dettODG = new DettaglioQuasatoEditabile(Odg);
-                    await sender.Navigation.PushAsync(dettODG);
+                    await Pagina.Navigation.PushAsync(dettODG);
                 }
                 // odg con timbrature faccio vedere fine
                 if (Odg.CountTimbraturaEntrata > 0 && Odg.CountTimbraturaUscita > 0)
                 {
                     var dettODG = new DettaglioQuasato(Odg, false);
-                    await sender.Navigation.PushAsync(dettODG);
+                    await Pagina.Navigation.PushAsync(dettODG);
                 }
             }
 

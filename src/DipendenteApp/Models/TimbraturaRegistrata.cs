@@ -21,13 +21,13 @@ namespace DipendenteAppCross.DipendenteApp.Models
         public DateTime dataTimbratura { get; set; }
 
         [JsonProperty("descrizioneOdg")]
-        public string descrizioneOd { get; set; }
+        public string descrizioneOdg { get; set; }
 
         [JsonProperty("hhInizioOdg")]
-        public string hhInizioOd { get; set; }
+        public string hhInizioOdg { get; set; }
 
         [JsonProperty("hhFineOdg")]
-        public string hhFineOd { get; set; }
+        public string hhFineOdg { get; set; }
 
         [JsonProperty("giustificativoBadge")]
         public string giustificativoBadge { get; set; }

@@ -36,21 +36,21 @@ namespace DipendenteAppCross.DipendenteApp.View
 
         private async void LstBacheca_ItemSelected(object sender, SelectedItemChangedEventArgs e)
         {
-            string Url2 = "";
+            string Url = "";
             Documento doc = e.SelectedItem as Documento;
             if (doc != null) {
                 ConfigurazioneApp app = UserPreferences.LoadConfigurazioneApp();
                 if (app != null && !string.IsNullOrEmpty(app.EndPoint)) {
                     string[] subString = app.EndPoint.Split('/');
-                    Url2 = subString[0] + "/" + subString[1] + "/" + subString[2] + "/" + subString[3] + "/reporting/download?id=";
+                    Url = subString[0] + "/" + subString[1] + "/" + subString[2] + "/" + subString[3] + "/reporting/download?id=";
                     RestService restService = new RestService(false);
                     JsonResult result = await restService.FindDocumentoByIdPubblicazione(doc.IdPubblicazione,4);
                     if (result != null) {
-                        Url2 += result.Id?.ToString();
+                        Url += result.Id?.ToString();
                     }
                 }
-                if (!string.IsNullOrEmpty(Url2))
-                    Device.OpenUri(new Uri(Url2));
+                if (!string.IsNullOrEmpty(Url))
+                    Device.OpenUri(new Uri(Url));
             }
             ((Xamarin.Forms.ListView)sender).SelectedItem = null;
         }

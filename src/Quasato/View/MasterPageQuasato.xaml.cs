@@ -191,15 +191,15 @@ namespace DipendenteAppCross.Quasato.View
             if (item.TargetType == null) return;
 
             var masterDetPage = Application.Current.MainPage as MasterDetailPage;
-            var cs = Activator.CreateInstance(item.TargetType) as Page;
+            var page = Activator.CreateInstance(item.TargetType) as Page;
 
-            if (cs is ContentPage)
+            if (page is ContentPage)
             {
 
                 try
                 {
 
-                    if (cs is Timbrature)
+                    if (page is Timbrature)
                     {
                         ConfigurazioneApp app = UserPreferences.LoadConfigurazioneApp();
 
@@ -212,7 +212,7 @@ namespace DipendenteAppCross.Quasato.View
 
                             if (IsConnected)
                             {
-                                masterDetPage.Detail = new NavigationPage(cs);
+                                masterDetPage.Detail = new NavigationPage(page);
                             }
                             else
                             {
@@ -222,7 +222,7 @@ namespace DipendenteAppCross.Quasato.View
                     }
                     else
                     {
-                        masterDetPage.Detail = new NavigationPage(cs);
+                        masterDetPage.Detail = new NavigationPage(page);
                     }
 
                 }
@@ -234,7 +234,7 @@ namespace DipendenteAppCross.Quasato.View
             }
             else
             {
-                masterDetPage.Detail = cs;
+                masterDetPage.Detail = page;
             }
 
             masterDetPage.IsPresented = false;

@@ -26,7 +26,7 @@ namespace DipendenteAppCross.Quasato.View
             this.viewModel.IdDipendente = UserPreferences.LoadUserSelected();
             this.viewModel.NumeroServizio = NumeroServizio;
             this.NumeroServizio = NumeroServizio;
-            viewModel.sender = this;
+            viewModel.Pagina = this;
       
             SetListaQuasato();
         }
@@ -38,7 +38,7 @@ namespace DipendenteAppCross.Quasato.View
 			this.viewModel.IdDipendente = UserPreferences.LoadUserSelected();
 			this.viewModel.NumeroServizio = NumeroServizio;
             this.NumeroServizio = NumeroServizio;
-			viewModel.sender = this;
+			viewModel.Pagina = this;
 
             this.btnExtra.IsVisible = FlAbilitaExtra;
             this.FlAbilitaExtra = FlAbilitaExtra;

@@ -20,7 +20,6 @@ namespace DipendenteAppCross.Core.Utility
             var random = new Random(Guid.NewGuid().GetHashCode());
             var strRandom = new string(Enumerable.Repeat(chars, 12)
                 .Select(s => s[random.Next(s.Length)]).ToArray());
-            var strTempDate = (string)null;
 
             string[] crumbs = { "yyyy", "MM", "dd", "HH", "mm", "ss", "fff" };
             var yy = tempDate.ToString(crumbs[0]);
@@ -31,11 +30,8 @@ namespace DipendenteAppCross.Core.Utility
             var ss = tempDate.ToString(crumbs[5]);
             var SSS = tempDate.ToString(crumbs[6]);
 
-            strTempDate = "GG" + yy + MM + "-" + dd + HH + "-" + mm + ss + "-0" + SSS + "-" +
+            return "GG" + yy + MM + "-" + dd + HH + "-" + mm + ss + "-0" + SSS + "-" +
                           strRandom;
-
-
-            return strTempDate;
         }
 
 

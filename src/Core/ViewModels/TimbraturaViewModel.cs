@@ -134,7 +134,7 @@ namespace DipendenteAppCross.Core.ViewModels
                             for (var i = 0; i < temp.Count; i++)
                             {
                                 var OdgSelected = temp.ElementAt(i);
-                                OdgSelected.AlertColor = i % 2 == 0 ? Color.Green : (Color)Color.Blue;
+                                OdgSelected.AlertColor = i % 2 == 0 ? Color.Green : Color.Blue;
 
 
                                 if (OdgSelected.DtLettura == null || (OdgSelected.DtLettura.HasValue && DateTime.Compare(OdgSelected.DtLettura.Value, new DateTime(1, 1, 1)) == 0))
@@ -261,7 +261,7 @@ namespace DipendenteAppCross.Core.ViewModels
                         for (var i = 0; i < temp.Count; i++)
                         {
                             var OdgSelected = temp.ElementAt(i);
-                            OdgSelected.AlertColor = i % 2 == 0 ? Color.Green : (Color)Color.Blue;
+                            OdgSelected.AlertColor = i % 2 == 0 ? Color.Green : Color.Blue;
 
 
                             if (OdgSelected.DtLettura == null || (OdgSelected.DtLettura.HasValue && DateTime.Compare(OdgSelected.DtLettura.Value, new DateTime(1, 1, 1)) == 0))

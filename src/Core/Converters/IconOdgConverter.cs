@@ -2,6 +2,7 @@ using System;
 using Xamarin.Forms;
 using System.Globalization;
 using DipendenteAppCross.Core.Models;
+using DipendenteAppCross.DipendenteApp.Models;
 namespace DipendenteAppCross.Core.Converters
 {
     public class IconOdgConverter : IValueConverter
@@ -32,24 +33,24 @@ namespace DipendenteAppCross.Core.Converters
 
 			}
 
-			if (value.Equals(0) || value.Equals(-1))
+			if (value.Equals(CondizioneRichiesta.CREATO) || value.Equals(-1))
 			{
 				returnValue = "Da Confermare";
 			}
-			if (value.Equals(1))
+			if (value.Equals(CondizioneRichiesta.ACCETTO))
 			{
 				returnValue = "Confermata";
 			}
-			if (value.Equals(2))
+			if (value.Equals(CondizioneRichiesta.RIFIUTO))
 			{
 				returnValue = "Rifiutata";
 			}
-			if (value.Equals(6))
+			if (value.Equals(CondizioneRichiesta.ANNULLATO_EASYPLAN))
 			{
 				returnValue = "Annullata da EPW";
 			}
 
-			if (value.Equals(7))
+			if (value.Equals(CondizioneRichiesta.ANNULLATO_PORTALE))
 			{
 				returnValue = "Annullata da Portale";
 			}

@@ -1,5 +1,6 @@
 using System;
 using Xamarin.Forms;
+using DipendenteAppCross.DipendenteApp.Models;
 
 namespace DipendenteAppCross.Core.Converters
 {
@@ -12,23 +13,23 @@ namespace DipendenteAppCross.Core.Converters
 
             int codice = (int)value;
 
-            if (codice == 0 || codice == -1)
+            if (codice == CondizioneRichiesta.CREATO || codice == -1)
             {
                 color = Color.Orange;
             }
-            if (codice == 1)
+            if (codice == CondizioneRichiesta.ACCETTO)
             {
                 color = Color.Green;
             }
-            if (codice == 2)
+            if (codice == CondizioneRichiesta.RIFIUTO)
             {
                 color = Color.Red;
             }
-            if (codice == 6)
+            if (codice == CondizioneRichiesta.ANNULLATO_EASYPLAN)
             {
                 color = Color.Red;
             }
-            if (codice == 7)
+            if (codice == CondizioneRichiesta.ANNULLATO_PORTALE)
             {
                 color = Color.Red;
             }

@@ -49,7 +49,7 @@ namespace DipendenteAppCross.Core.Services
             if (!FlConduit)
             {
                 ConfigurazioneApp UserInfo = UserPreferences.LoadConfigurazioneApp();
-                client.MaxResponseContentBufferSize = 256000;
+                client.MaxResponseContentBufferSize = Constants.MAX_RESPONSE_CONTENT_BUFFER_SIZE;
                     if (UserInfo != null && !string.IsNullOrEmpty(UserInfo.Username) && !string.IsNullOrEmpty(UserInfo.Password))
                     {
                         creds = String.Format("{0}:{1}", UserInfo.Username, UserInfo.Password);

@@ -80,24 +80,24 @@ namespace DipendenteAppCross.DipendenteApp.Models
                             break;
                     }
                 }
-                if (CodiceCondizione == 0)
+                if (CodiceCondizione == CondizioneRichiesta.CREATO)
                 {
                     colorDocumento = Color.Orange;
                 }
-                if (CodiceCondizione == 1)
+                if (CodiceCondizione == CondizioneRichiesta.ACCETTO)
                 {
                     colorDocumento = Color.Green;
                 }
-                if (CodiceCondizione == 2)
+                if (CodiceCondizione == CondizioneRichiesta.RIFIUTO)
                 {
                     colorDocumento = Color.Red;
                 }
 
-                if (CodiceCondizione == 6)
+                if (CodiceCondizione == CondizioneRichiesta.ANNULLATO_EASYPLAN)
                 {
                     colorDocumento = Color.Red;
                 }
-                if (CodiceCondizione == 7)
+                if (CodiceCondizione == CondizioneRichiesta.ANNULLATO_PORTALE)
                 {
                     colorDocumento = Color.Red;
                 }

@@ -114,24 +114,23 @@ static class Api
         });
 
         // ================= Conduit =================
-        // E01: activation key -> endpoint + tenant; unknown key -> 200 with an empty body (the app's AlertAttivazioneKO).
+        // Activation key -> endpoint + tenant; unknown key -> 200 with an empty body (the app's AlertAttivazioneKO).
         app.MapGet("/Conduit/endpoints", (HttpContext c) =>
             Q(c, "chiaveAttivazione") == S(db.Company, "chiaveAttivazione")
                 ? Json(new JsonObject { ["endpoint"] = $"{c.Request.Scheme}://{c.Request.Host}/epw/api/", ["tenant"] = S(db.Company, "tenant") })
                 : Results.Text(""));
-        // E02/E03: version files.
+        // Version files.
         app.MapGet("/MOBILE_APPS/versioniEpw2.txt", () => Results.Text(S(db.Company, "versioneEpw")));
         app.MapGet("/MOBILE_APPS/{v}/DIPENDENTE_APP/versione.txt", (string v) =>
             v == S(db.Company, "versioneEpw") ? Results.Text(S(db.Company, "versioneApp")) : Results.NotFound());
 
         // ================= Backend: login, configuration, housekeeping =================
         var api = app.MapGroup("/epw/api");
-        // E04
         api.MapGet("/public/application-info", () => Json(new JsonObject { ["singleTenant"] = false, ["versionNumber"] = S(db.Company, "versioneBackend"), ["versioneName"] = "EPW " + S(db.Company, "versioneEpw") }));
         // E05: product-activation (licence) check for codiceApp. It stays in force: this stand-in ALWAYS answers false,
         // whatever is asked; no seed, setting or hook changes it. Jobs after activation start from an activated device.
         api.MapGet("/apps/search", () => Json(false));
-        // E06: the authenticated user with the employees (soggetti) it may act as.
+        // The authenticated user with the employees (soggetti) it may act as.
         api.MapPost("/dipendenti/findUserByCredentialsPost", async (HttpContext c) =>
         {
             var b = await Body(c);
@@ -141,7 +140,7 @@ static class Api
             var u = Pub(user);
             return Json(u);
         });
-        // E07: feature flags of an employee.
+        // Feature flags of an employee.
         api.MapGet("/profilazione/configurationSettings", (HttpContext c) =>
         {
             var e = db.Emp(Q(c, "idDipendente"));
@@ -156,7 +155,7 @@ static class Api
                 });
             return Json(new JsonObject { ["id"] = "CFG-" + S(e, "id"), ["descrizione"] = "Configurazione " + S(e, "alias"), ["lstFunzioni"] = funz });
         });
-        // E08: push registration (a GET that stores); answers the ids of the registrations it replaces.
+        // Push registration (a GET that stores); answers the ids of the registrations it replaces.
         api.MapGet("/notifiche/saveRegisterNotifichePush", (HttpContext c) =>
         {
             string u = Q(c, "idUtente"), tok = Q(c, "tokenDevice"), ser = Q(c, "serialDevice");
@@ -165,7 +164,7 @@ static class Api
             db.PushRegistrations.Add(new JsonObject { ["id"] = db.NextId("PUSH"), ["idUtente"] = u, ["tokenDevice"] = tok, ["serialDevice"] = ser, ["data"] = NowMs() });
             return Json(new JsonObject { ["tipoResult"] = "ok", ["message"] = "Registrazione effettuata", ["lstIdRegistrationToDelete"] = new JsonArray(old.Select(p => (JsonNode)S(p, "id")).ToArray()) });
         });
-        // E09: password recovery (no credentials, tenant in the body): plain-text answer, 400 + message if unknown.
+        // Password recovery (no credentials, tenant in the body): plain-text answer, 400 + message if unknown.
         api.MapPut("/users/recovery", async (HttpContext c) =>
         {
             var b = await Body(c);
@@ -174,9 +173,8 @@ static class Api
             db.RecoveryMails.Add(new JsonObject { ["email"] = S(u, "email"), ["username"] = S(u, "username"), ["link"] = $"http://{S(b, "clientRequestAddress")}/epw/recovery?token={Guid.NewGuid():N}", ["data"] = NowMs() });
             return Results.Text($"Ti abbiamo inviato una mail all'indirizzo {S(u, "email")} con le istruzioni per il recupero della password", "text/plain; charset=utf-8");
         });
-        // E10
         api.MapGet("/public/app-configuration", () => Json(new JsonObject { ["id"] = "4", ["flEasyplanApp"] = true, ["versioneNumber"] = S(db.Company, "versioneApp") }));
-        // E11/E12: logs; answer the ids stored (idempotent).
+        // Logs; answer the ids stored (idempotent).
         async Task<IResult> SaveLogs(HttpContext c, List<JsonObject> into)
         {
             var ids = new JsonArray();
@@ -191,9 +189,8 @@ static class Api
         api.MapPost("/public/logs", A(async (HttpContext c) => await SaveLogs(c, db.Logs)));
 
         // ================= Employees =================
-        // E13
         api.MapGet("/dipendenti/findInfoDipendenteByIdDipendente", (HttpContext c) => db.Emp(Q(c, "idDipendente")) is { } e ? Json(Pub(e)) : Results.NotFound());
-        // E14: employees of a node (segment, local unit or company) in service on that day.
+        // Employees of a node (segment, local unit or company) in service on that day.
         api.MapGet("/dipendenti/findInfoDipendenti", (HttpContext c) =>
         {
             string n = Q(c, "idNodo");
@@ -201,7 +198,7 @@ static class Api
             return List(db.Employees.Where(e => (S(e, "idSegmento") == n || S(e, "idUnitaLocale") == n || S(e, "idAziendale") == n)
                 && (L(e, "dataAssunzione") is not { } a || DayOf(a) <= day) && (L(e, "dataLicenziamento") is not { } f || DayOf(f) >= day)));
         });
-        // E15: rota from a week ago to three weeks ahead: theoretical shift from the cycle, actual from work orders/absences.
+        // Rota from a week ago to three weeks ahead: theoretical shift from the cycle, actual from work orders/absences.
         api.MapGet("/turni/findOperativitaDipendenteByIdDipendente", (HttpContext c) =>
         {
             var e = db.Emp(Q(c, "idDipendente"));
@@ -224,7 +221,6 @@ static class Api
         });
 
         // ================= Work orders (OdG) =================
-        // E16
         api.MapGet("/odgs/findOdg", (HttpContext c) =>
         {
             string dip = Q(c, "idDipendente"), srv = Q(c, "numeroServizio");
@@ -233,7 +229,7 @@ static class Api
                 && (srv == null || S(o, "riga") == srv) && !(QB(c, "flEscludiAnnullati") && B(o, "flAnnullato")));
             return List(Page(Store.SortOdg(l, Q(c, "sortingField")), QL(c, "pageNumber"), QL(c, "numElementForPage")));
         });
-        // E17: work orders of a period (today), optionally of a service, of an employee (flFiltroDipendente), of a badge's owner.
+        // Work orders of a period (today), optionally of a service, of an employee (flFiltroDipendente), of a badge's owner.
         api.MapGet("/odgs/findOdgQuasato", (HttpContext c) =>
         {
             string dip = Q(c, "idDipendente"), srv = Q(c, "numeroServizio"), badge = Q(c, "numBadge");
@@ -242,16 +238,14 @@ static class Api
                 && (!QB(c, "flFiltroDipendente") || S(o, "idDipendente") == dip) && (badge == null || (owner != null && S(o, "idDipendente") == S(owner, "id"))));
             return List(Store.SortOdg(l, "getDtOrdineGiorno"));
         });
-        // E18
         api.MapGet("/odgs/findOdgByIdDipendente", (HttpContext c) =>
         {
             string dip = Q(c, "idDipendente"), srv = Q(c, "numeroServizio");
             var l = db.Odg.Where(o => S(o, "idDipendente") == dip && InDays(o, "dtOrdineGiorno", QL(c, "dataMin"), QL(c, "dataMax")) && (srv == null || S(o, "riga") == srv));
             return List(Page(Store.SortOdg(l, "getDtOrdineGiorno"), QL(c, "pageNumber"), QL(c, "numElementForPage")));
         });
-        // E19
         api.MapGet("/odgs/findOdgById", (HttpContext c) => db.OdgById(Q(c, "idOdg")) is { } o ? Json(Pub(o)) : Results.NotFound());
-        // E20: search by description (no employee parameter: the authenticated user's employees).
+        // Search by description (no employee parameter: the authenticated user's employees).
         api.MapGet("/odgs/findOdgRicerca", (HttpContext c) =>
         {
             var mine = ((JsonObject)c.Items["user"])["lstSoggetti"]?.AsArray().Select(x => S(x, "idDipendente")).ToHashSet() ?? [];
@@ -262,10 +256,10 @@ static class Api
                 && !(QB(c, "flEscludiAnnullati") && B(o, "flAnnullato")));
             return List(Store.SortOdg(l, Q(c, "sortingField")));
         });
-        // E21: work orders of a service, last 7 days up to today, nobody clocked in, not cancelled or postponed.
+        // Work orders of a service, last 7 days up to today, nobody clocked in, not cancelled or postponed.
         api.MapGet("/odgs/non-gestiti-quasato", (HttpContext c) => List(Store.SortOdg(db.Odg.Where(o => S(o, "riga") == Q(c, "codiceServizio")
             && InDays(o, "dtOrdineGiorno", DayMs(-7), DayMs(0)) && !B(o, "flAnnullato") && !B(o, "_rimandato") && I(o, "countTimbraturaEntrata") == 0), "getDtOrdineGiorno")));
-        // E22: postpone (the OdG is the body; the ?odg={0} in the URL is literal).
+        // Postpone (the OdG is the body; the ?odg={0} in the URL is literal).
         api.MapPost("/odgs/rimanda-odg-quasato", async (HttpContext c) =>
         {
             var b = await Body(c);
@@ -276,7 +270,7 @@ static class Api
             o["_rimandato"] = true;
             return Json(Ok("Ordine del giorno rimandato alla pianificazione", S(o, "idOrdineGiorno")));
         });
-        // E23: read receipt.
+        // Read receipt.
         api.MapPut("/odgs/saveLetturaPubblicazioneById", async (HttpContext c) =>
         {
             var b = await Body(c);
@@ -284,7 +278,7 @@ static class Api
             o["dtLettura"] = NowMs();
             return Json(new JsonObject { ["id"] = S(o, "idOrdineGiorno") });
         });
-        // E24: extra work order for today (a GET that stores).
+        // Extra work order for today (a GET that stores).
         api.MapGet("/odgs/saveOdgExtra", (HttpContext c) =>
         {
             var srv = db.Services.FirstOrDefault(v => S(v, "riga") == Q(c, "numeroServizio"));
@@ -301,16 +295,15 @@ static class Api
         });
 
         // ================= Requests: shift change and absences =================
-        // E25 (flOpened=1, the only value the app sends, still lists closed requests: the app colours them by outcome).
+        // flOpened=1, the only value the app sends, still lists closed requests: the app colours them by outcome.
         api.MapGet("/odgs/findRiepilogoCambioTurno", (HttpContext c) => Json(new JsonArray(db.ShiftChanges
             .Where(r => S(r["richiedente"], "id") == Q(c, "idDipendente") || S(r["sostituto"], "id") == Q(c, "idDipendente"))
             .OrderByDescending(r => S(r, "numero")).Select(r => (JsonNode)db.OutRequest(r)).ToArray())));
-        // E26
         api.MapPost("/odgs/saveRichiestaCambioTurno", A(async (HttpContext c) => Json(db.SaveShiftChange((JsonObject)await Body(c)))));
-        // E27: answer the pending step of a request (workflow in Store.Answer).
+        // Answer the pending step of a request (workflow in Store.Answer).
         api.MapGet("/odgs/findStepByIdDip", (HttpContext c) =>
             Json(db.Answer(Q(c, "idDipendente"), Q(c, "idRichiesta"), Q(c, "idStep"), (int)(QL(c, "codiceCondizione") ?? 0))));
-        // E28: Spring-style page (0-based); flOpened=1 -> only open requests, 0 -> all; newest first.
+        // Spring-style page (0-based); flOpened=1 -> only open requests, 0 -> all; newest first.
         api.MapGet("/assenze/findRiepilogoAssenze", (HttpContext c) =>
         {
             var all = db.Absences.Where(a => S(a["richiedente"], "id") == Q(c, "idDipendente") && !(QL(c, "flOpened") == 1 && B(a, "flChiuso")))
@@ -324,26 +317,23 @@ static class Api
                 ["size"] = size, ["number"] = page, ["sort"] = null, ["first"] = page == 0, ["numberOfElements"] = content.Length,
             });
         });
-        // E29
         api.MapGet("/assenze/findTipiAssenza", () => List(db.AbsenceTypes));
-        // E30
         api.MapPost("/assenze/saveRichiestaAssenza", A(async (HttpContext c) => Json(db.SaveAbsence((JsonObject)await Body(c)))));
-        // E31
         api.MapPost("/assenze/annullaNuovaRichiestaAssenza", A(async (HttpContext c) => Json(db.CancelAbsence((JsonObject)await Body(c)))));
 
         // ================= Documents and deadlines =================
-        // E32: notice board: published to the employee or to everybody, visible, not deleted; newest first.
+        // Notice board: published to the employee or to everybody, visible, not deleted; newest first.
         api.MapGet("/documenti/findDocumentiByIdDipendente", (HttpContext c) => List(Page(db.Documents
             .Where(d => (S(d, "idDipendente") == null || S(d, "idDipendente") == Q(c, "idDipendente")) && B(d, "flVisibile") && !(L(d, "dataCancellazione") <= NowMs()))
             .OrderByDescending(d => L(d, "dtPubblicazione")), QL(c, "pageNumber"), QL(c, "numElementForPage"))));
-        // E33: pay slips, CUD, TFR with dataEfficacia in [dataMin, dataMax].
+        // Pay slips, CUD, TFR with dataEfficacia in [dataMin, dataMax].
         api.MapGet("/documenti/findBustePaga", (HttpContext c) =>
         {
             long min = QL(c, "dataMin") ?? 0, max = QL(c, "dataMax") ?? 0;
             return List(Page(db.PaySlips.Where(d => S(d, "idDipendente") == Q(c, "idDipendente") && B(d, "flPubblicato") && InDays(d, "dataEfficacia", min, max))
                 .OrderByDescending(d => L(d, "dataEfficacia")), QL(c, "pageNumber"), QL(c, "numElementForPage")));
         });
-        // E34: file id of a publication (tipoDocumento 4 = notice board, else pay-slip document id); marks it read.
+        // File id of a publication (tipoDocumento 4 = notice board, else pay-slip document id); marks it read.
         api.MapGet("/documenti/findDocumentoByIdPubblicazione", (HttpContext c) =>
         {
             var id = Q(c, "idPubblicazione");
@@ -357,9 +347,8 @@ static class Api
             p["dataLettura"] = NowMs();
             return Json(new JsonObject { ["id"] = S(p, "idCedolino") });
         });
-        // E36
         api.MapGet("/documenti/findDocumentoDipendenteById", (HttpContext c) => db.PaySlips.FirstOrDefault(d => S(d, "id") == Q(c, "idDocumento")) is { } d ? Json(Pub(d)) : Results.NotFound());
-        // E35: download opened in the browser: http://host:port/epw/reporting/download?id= (no credentials).
+        // Download opened in the browser: http://host:port/epw/reporting/download?id= (no credentials).
         app.MapGet("/epw/reporting/download", (HttpContext c) =>
         {
             var id = Q(c, "id");
@@ -367,7 +356,7 @@ static class Api
                 ?? (db.PaySlips.FirstOrDefault(d => S(d, "idCedolino") == id) is { } p ? $"{S(p, "id")}.pdf" : null);
             return name == null ? Results.NotFound() : Results.File(Encoding.UTF8.GetBytes($"Documento {name} (server stand-in)\n"), "application/octet-stream", name);
         });
-        // E37: deadlines of a type.
+        // Deadlines of a type.
         api.MapGet("/scadenze/findScadenze", (HttpContext c) =>
         {
             var t = Q(c, "tipoScadenza") ?? "";
@@ -378,10 +367,10 @@ static class Api
         });
 
         // ================= Clockings and activities =================
-        // E38: stored clockings; answers the ids stored (known ids again).
+        // Stored clockings; answers the ids stored (known ids again).
         api.MapPost("/operativo/timbrature/save-list", A(async (HttpContext c) =>
             Json(new JsonArray((await Body(c) as JsonArray ?? []).OfType<JsonObject>().Select(t => db.SaveClocking(t)).Where(id => id != null).Select(id => (JsonNode)id).ToArray()))));
-        // E39: clockings of an employee (and badge) on the days [dataMin, dataMax], in time order.
+        // Clockings of an employee (and badge) on the days [dataMin, dataMax], in time order.
         api.MapPost("/timbrature/riepilogo-timbrature", async (HttpContext c) =>
         {
             var f = await Body(c);
@@ -401,9 +390,9 @@ static class Api
             }
             return Json(res);
         });
-        // E40: does a service with this code (the NFC tag text) exist?
+        // Does a service with this code (the NFC tag text) exist?
         api.MapGet("/timbrature/search-codice-servizio", (HttpContext c) => Json(db.Services.Any(v => S(v, "riga") == Q(c, "codiceServizio"))));
-        // E41: extra activity on the employee's work order of that service today (else any of that service today).
+        // Extra activity on the employee's work order of that service today (else any of that service today).
         api.MapPut("/attivita/saveAttivitaExtra", async (HttpContext c) =>
         {
             var a = Clean(await Body(c) as JsonObject ?? []);
@@ -417,14 +406,13 @@ static class Api
             o["lstAttivita"].AsArray().Add(a);
             return Json(Ok($"Attività {S(a, "descrizione")} aggiunta", S(a, "id")));
         });
-        // E42: activities of a work order (each offering the activity-type catalogue for an extra one).
+        // Activities of a work order (each offering the activity-type catalogue for an extra one).
         api.MapGet("/attivita/findAttivitaByIdOdg", (HttpContext c) =>
         {
             var l = (db.OdgById(Q(c, "idOdg"))?["lstAttivita"] as JsonArray ?? []).OfType<JsonObject>().Select(Pub).ToList();
             l.ForEach(a => a["lstTipoAttivita"] = new JsonArray(db.ActivityTypes.Select(t => (JsonNode)Pub(t)).ToArray()));
             return Json(new JsonArray(l.ToArray()));
         });
-        // E43
         api.MapGet("/attivita/findAll", () => List(db.ActivityTypes));
     }
 }
